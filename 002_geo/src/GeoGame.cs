@@ -52,7 +52,7 @@ namespace geo
         /// </summary>
         public static Matrix matrixBase = Matrix.Identity * Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * Matrix.CreateRotationY(MathHelper.ToRadians(90));
  
-        public static string loadingContentRootDirName = "Content\\";
+        public static string loadingContentRootDirName = "Content/";
         private Utils.LoadSave loadSaveManager;
 
         public static float ConstantDistanceMaxMilesBeforeCheminIsRed = 6000.0f; 
@@ -154,9 +154,9 @@ namespace geo
             userData = new UserData();
 
             locales = new Localization();
-            locales.LoadContent("\\" + loadingContentRootDirName + "\\Data\\strings\\");
+            locales.LoadContent("/" + loadingContentRootDirName + "/Data/strings/");
 
-            locData = new LocationData(this, "\\" + loadingContentRootDirName + "\\Data\\location\\");
+            locData = new LocationData(this, "/" + loadingContentRootDirName + "/Data/location/");
             locData.LoadContent(locales);
 
             userData.Initialize(loadSaveManager, locData, locales, callBacks, languageSystem);
@@ -228,7 +228,7 @@ namespace geo
                     planets.loadSkinWithName(this, Content, Planets.NameNight);
                     break;
                 case LoadingStatus.SHADER_EFFECTS:
-                    chemin.cheminEffect = Content.Load<Effect>("effects\\Chemin");
+                    chemin.cheminEffect = Content.Load<Effect>("effects/Chemin");
                     break;
                 case LoadingStatus.TEXTURE_MISC:
                     UI.texBlank = Utils.Textures.LoadTex(Content, "textures/misc", Utils.Textures.TexSize.Independant, "white");

@@ -1,5 +1,4 @@
 using geo.UI;
-using geo.Value;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
@@ -378,7 +377,7 @@ namespace geo.Location
                 // Files are read in loadFromFileListIDs order, so CAPITALS is loaded before
                 // BIG_CITIES. A city that is in both lists is then added to its continent list
                 // once, from the capitals file, because isAlreadyInList skips the second copy.
-                string filePath = StorageContainer.TitleLocation + dirName + "\\locationData" + lists[(int)thisListID].filename + ".csv";
+                string filePath = StorageContainer.TitleLocation + dirName + "/locationData" + lists[(int)thisListID].filename + ".csv";
                 // open file
                 System.IO.StreamReader filestream;
                 try

@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GeoGame.Planets;
+using static geo.GeoGame.Planets;
 
 
 namespace geo.UI

@@ -3,12 +3,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input.Touch;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using geo.Location;
-using Input = geo.UI.InputEvent;
-using GeoGame;
 
 namespace geo.UI
 {
@@ -105,7 +101,7 @@ namespace geo.UI
             // in every other case the challenge rank line stays hidden.
             if (isChallenge && finalScore.Gameover)
             {
-                highScoreRankChallenge = highScores.getRank(true, LocationData.ListID.None, finalScore.totalScoreChallenge);
+                highScoreRankChallenge = highScores.getRank(true, (LocationData.ListID)(-1), finalScore.totalScoreChallenge);
                 if (highScoreRankChallenge <= GeoGame.UserData.HighScores.HSList.nbScore)
                 {
                     stringNewHighScoreChallengePrefix = messageChallenge + " " + messageHighScore;

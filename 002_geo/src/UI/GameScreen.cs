@@ -1,10 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using geo.Input;
-using Cards;
-using geo.Interfaces;
-using geo.Utils;
+using static geo.Utils;
 
 namespace geo.UI
 {

@@ -2,10 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Linq;
-using geo.Input;
-using Cards;
-using geo.Interfaces;
-using geo.Utils;
+using static geo.Utils;
 
 namespace geo.UI
 {

@@ -1,8 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using geo.Input;
-using Cards;
-using geo.Interfaces;
 
 namespace geo.UI
 {

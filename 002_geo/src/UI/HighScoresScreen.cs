@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GeoGame;
+using static geo.GeoGame;
 using System;
 using System.Collections.Generic;
 

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Utils.UI;
+using static geo.Utils.UI;
 
 namespace geo.UI
 {

@@ -4,10 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using geo.Utils;
-using geo.Input;
 using geo.UI;
-using Cards;
 
 namespace geo.UI
 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using geo.UI;
-using geo.animation;
 
 
 namespace geo.UI

@@ -1,4 +1,3 @@
-using geo.Input;
 using geo.Location;
 using geo.UI;
 using Microsoft.Xna.Framework;
@@ -6,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using static geo.Utils;
 
 namespace geo.UI
 {

@@ -5,9 +5,8 @@ using Microsoft.Xna.Framework.Content;
 using System;
 using System.Collections.Generic;
 
-using GeoGame;
-using Utils;
-using Utils.UIPlacement;
+using static geo.GeoGame;
+using static geo.Utils;
 using geo.Location;
 
 namespace geo.UI

@@ -1,0 +1,76 @@
+using System;
+using System.Globalization;
+using System.IO;
+using Microsoft.Xna.Framework.GamerServices;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace geo.Tests
+{
+    /// <summary>
+    /// Starts the real game in this process, as Program.Main does, with the pad script as
+    /// standard input, and gives back what it printed. Runs are one at a time.
+    /// </summary>
+    public class GameRun
+    {
+        /// <summary>The splash and loading frames, then A pressed and released: the pad is chosen.</summary>
+        public const string ToMainMenu = "wait 900\nA\n\nwait 240\n";
+
+        public string Home { get; private set; }
+        public string Output { get; private set; }
+        public string SaveFolder { get { return Path.Combine(Home, "SavedGames", GeoGame.GameName); } }
+
+        public GameRun(string home = null)
+        {
+            Home = home ?? Directory.CreateTempSubdirectory("geo-home").FullName;
+        }
+
+        /// <summary>fullVersion is the test's own call to XNA's Guide.SimulateTrialMode.</summary>
+        public GameRun Play(string script, string culture = "en-US", bool fullVersion = false)
+        {
+            lock (typeof(GameRun))
+            {
+                TextReader input = Console.In;
+                TextWriter output = Console.Out;
+                CultureInfo previousCulture = CultureInfo.CurrentCulture;
+                StringWriter printed = new StringWriter();
+                Environment.SetEnvironmentVariable("HOME", Home);
+                Console.SetIn(new StringReader(script));
+                Console.SetOut(printed);
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
+                Guide.SimulateTrialMode = !fullVersion;
+                try
+                {
+                    using (GeoGame game = new GeoGame())
+                        game.Run();
+                }
+                finally
+                {
+                    Guide.SimulateTrialMode = true;
+                    CultureInfo.CurrentCulture = previousCulture;
+                    Console.SetIn(input);
+                    Console.SetOut(output);
+                }
+                Output = printed.ToString();
+                return this;
+            }
+        }
+
+        /// <summary>The texts of the last printed frame that holds text.</summary>
+        public string LastScreen
+        {
+            get
+            {
+                string[] frames = Output.Split("--- frame ");
+                for (int i = frames.Length - 1; i >= 0; i--)
+                {
+                    string body = frames[i].Substring(frames[i].IndexOf('\n') + 1);
+                    if (body.Trim().Length > 0)
+                        return body;
+                }
+                return "";
+            }
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.IO;
+using Xunit;
+
+namespace geo.Tests
+{
+    /// <summary>Jobs 1-4: start, splash, storage and the main menu.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void StartLoadsThenSplashWaitsForAPadThenMainMenu()
+        {
+            GameRun run = new GameRun().Play("wait 700\n" + GameRun.ToMainMenu);
+            string output = run.Output;
+
+            int loading = output.IndexOf("LOADING ");
+            int pressAnyKey = output.IndexOf("Press any button");
+            int menu = output.IndexOf("Challenge  [255,0,0]");
+            Assert.True(loading >= 0 && loading < pressAnyKey && pressAnyKey < menu, output);
+            Assert.Contains("/ 10", output);
+            // Once A is released the pad is chosen and the prompt is gone.
+            Assert.DoesNotContain("Press any button", output.Substring(menu));
+        }
+
+        [Fact]
+        public void MainMenuListsTheEntriesAndTheSelectionWrapsBothWays()
+        {
+            GameRun run = new GameRun().Play(GameRun.ToMainMenu + "DPadUp\n\nwait 30\n");
+            string screen = run.LastScreen;
+
+            foreach (string entry in new[] { "Globe Clicker", "Challenge", "Custom Game", "Settings", "High Scores", "About", "Buy the Full Game" })
+                Assert.Contains(entry, screen);
+            Assert.Contains("Quit  [255,0,0]", screen);
+
+            run = new GameRun().Play(GameRun.ToMainMenu + "DPadUp\n\nwait 30\nDPadDown\n\nwait 30\nDPadDown\n\nwait 30\n");
+            Assert.Contains("Custom Game  [255,0,0]", run.LastScreen);
+        }
+
+        [Fact]
+        public void SettingsSavedInTheStorageFolderAreReadAtStart()
+        {
+            GameRun run = new GameRun();
+            Directory.CreateDirectory(run.SaveFolder);
+            File.WriteAllText(Path.Combine(run.SaveFolder, "Settings.xml"),
+                "<?xml version=\"1.0\"?><SaveData><Sensitivity>7</Sensitivity><Units>Km</Units>" +
+                "<BordersColorIndex>0</BordersColorIndex><BordersActive>true</BordersActive><lang>English</lang></SaveData>");
+
+            // Settings, then Sensitivity.
+            run.Play(GameRun.ToMainMenu + "DPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\nA\n\nwait 60\n");
+            Assert.Contains("7", run.LastScreen);
+        }
+    }
+}
