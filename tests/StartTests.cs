@@ -44,9 +44,9 @@ namespace geo.Tests
                 "<?xml version=\"1.0\"?><SaveData><Sensitivity>7</Sensitivity><Units>Km</Units>" +
                 "<BordersColorIndex>0</BordersColorIndex><BordersActive>true</BordersActive><lang>English</lang></SaveData>");
 
-            // Settings, then Sensitivity.
-            run.Play(GameRun.ToMainMenu + "DPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\nA\n\nwait 60\n");
-            Assert.Contains("7", run.LastScreen);
+            // Settings, then Display: the units read from the file (the factory value is Miles).
+            run.Play(GameRun.ToMainMenu + "DPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\nDPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\n");
+            Assert.Contains("Units  [255,0,0]\nKm  [0,0,0]", run.LastScreen.Replace("\r", ""));
         }
     }
 }
