@@ -42,11 +42,15 @@ namespace geo.Tests
             Directory.CreateDirectory(run.SaveFolder);
             File.WriteAllText(Path.Combine(run.SaveFolder, "Settings.xml"),
                 "<?xml version=\"1.0\"?><SaveData><Sensitivity>7</Sensitivity><Units>Km</Units>" +
-                "<BordersColorIndex>0</BordersColorIndex><BordersActive>true</BordersActive><lang>English</lang></SaveData>");
+                "<BordersColorIndex>0</BordersColorIndex><BordersActive>false</BordersActive><lang>English</lang></SaveData>");
 
-            // Settings, then Sensitivity.
-            run.Play(GameRun.ToMainMenu + "DPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\nA\n\nwait 60\n");
-            Assert.Contains("7", run.LastScreen);
+            // Settings, then Display, then Sensitivity: one step right, and back.
+            run.Play(GameRun.ToMainMenu + "DPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\nDPadDown\n\nwait 20\nDPadDown\n\nwait 20\nA\n\nwait 60\n"
+                + "B\n\nwait 60\nDPadUp\n\nwait 20\nDPadUp\n\nwait 20\nA\n\nwait 60\nDPadRight\n\nwait 20\nB\n\nwait 60\n");
+            Assert.Contains("Km  [0,0,0]", run.Output);
+            Assert.Contains("Off  [255,0,0]", run.Output);
+            // 7 read, one step right, saved on leaving (the factory value would give 6).
+            Assert.Contains("<Sensitivity>8</Sensitivity>", File.ReadAllText(Path.Combine(run.SaveFolder, "Settings.xml")));
         }
     }
 }
