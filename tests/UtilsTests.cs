@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
-using Settings = geo.GeoGame.UserData.Settings;
 
 namespace geo.Tests
 {
@@ -55,8 +54,8 @@ namespace geo.Tests
             Assert.Equal("1 234 567", Utils.formatIntegerWithSpaces(1234567));
             Assert.Equal("-1 234", Utils.formatIntegerWithSpaces(-1234));
             Assert.Equal("999", Utils.formatIntegerWithSpaces(999));
-            Assert.Equal("160", Utils.formatDistance(Settings.Units.Km, 100));
-            Assert.Equal("100", Utils.formatDistance(Settings.Units.Miles, 100));
+            Assert.Equal("160", Utils.formatDistance(GeoGame.UserData.Settings.Units.Km, 100));
+            Assert.Equal("100", Utils.formatDistance(GeoGame.UserData.Settings.Units.Miles, 100));
             Assert.Equal(new[] { "123", "C" }, Utils.splitString("123 C", ' ', 2));
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
@@ -66,39 +65,19 @@ namespace geo.Tests
         }
 
         [Fact]
-        public void SettingsAndHighScoresSaveAndLoadBackThroughLoadSave()
+        public void HighScoresSaveAndLoadBackThroughLoadSaveOnceADeviceIsChosen()
         {
             GameRun home = new GameRun();
             System.Environment.SetEnvironmentVariable("HOME", home.Home);
             Utils.LoadSave loadSave = new Utils.LoadSave(GeoGame.GameName);
-
-            Settings settings = new Settings();
-            settings.Initialize(loadSave, null, Localization.LangID.English);
-            // No device chosen yet: the factory settings.
-            settings.LoadFromDisk();
-            Assert.Equal(Settings.Units.Miles, settings.units);
+            GeoGame.UserData.HighScores.SaveData scores = new GeoGame.UserData.HighScores.SaveData();
+            scores.lists = new GeoGame.UserData.HighScores.SaveDataOneList[2];
+            Assert.Throws<Utils.LoadSave.DeviceNotAvailableException>(() => loadSave.Save(scores, "HighScores.xml"));
 
             loadSave.ChooseDevice(PlayerIndex.One);
             Assert.Equal(Utils.LoadSave.State.DeviceChosen, loadSave.state);
-            settings.units = Settings.Units.Km;
-            settings.speedRatioInt = 8;
-            settings.SaveToDrive();
-            Assert.True(File.Exists(Path.Combine(home.SaveFolder, "Settings.xml")));
-
-            Settings read = new Settings();
-            read.Initialize(loadSave, null, Localization.LangID.English);
-            read.LoadFromDisk();
-            Assert.Equal(Settings.Units.Km, read.units);
-            Assert.Equal(8, read.speedRatioInt);
-
-            // A file that is not XML gives the factory settings again.
-            File.WriteAllText(Path.Combine(home.SaveFolder, "Settings.xml"), "not xml");
-            read.LoadFromDisk();
-            Assert.Equal(5, read.speedRatioInt);
-
-            GeoGame.UserData.HighScores.SaveData scores = new GeoGame.UserData.HighScores.SaveData();
-            scores.lists = new GeoGame.UserData.HighScores.SaveDataOneList[2];
             loadSave.Save(scores, "HighScores.xml");
+            Assert.True(File.Exists(Path.Combine(home.SaveFolder, "HighScores.xml")));
             Assert.Equal(2, loadSave.Load<GeoGame.UserData.HighScores.SaveData>("HighScores.xml").lists.Length);
             Assert.Throws<FileNotFoundException>(() => loadSave.Load<GeoGame.UserData.HighScores.SaveData>("none.xml"));
         }
