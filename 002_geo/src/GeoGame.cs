@@ -3717,7 +3717,7 @@ menu.keyboardScreen.Value);
                     {
                         int nb = scores.Count;
                         int rank = 1;
-                        for (; rank - 1 < nb && scores[rank - 1].score > score; rank++)
+                        for (; rank - 1 < nb && scores[rank - 1].score >= score; rank++)
                         {
                         }
                         return rank;
