@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace geo.Tests
+{
+    /// <summary>One full-version custom game that ranks, a typed name, then the list shown.</summary>
+    public class RankedSession
+    {
+        public static string Press(string button, int times = 1, int wait = 10)
+        {
+            return string.Concat(Enumerable.Repeat(button + "\n\nwait " + wait + "\n", times));
+        }
+
+        public readonly GameRun Run = new GameRun();
+        public readonly string Output, LastScreen;
+
+        public RankedSession()
+        {
+            // Custom Game, Capitals, Day; A drops, skips and ends the session, then the name is
+            // cleared (stray A's may have typed letters) and GEO typed; X finishes, A leaves the list.
+            Output = Run.Play(GameRun.ToMainMenu + Press("DPadDown", 1, 30) + Press("A", 2, 60) + Press("A", 52, 28)
+                + "wait 120\n" + Press("B", 12) + Press("DPadRight", 6) + Press("A") + Press("DPadLeft", 2) + Press("A")
+                + Press("DPadDown") + Press("A") + Press("X", 1, 200) + Press("A", 1, 60), fullVersion: true).Output;
+            LastScreen = Run.LastScreen;
+        }
+    }
+
+    /// <summary>Jobs 12 and 13: name entry and saving, the high-score lists across runs.</summary>
+    public class HighScoreTests : IClassFixture<RankedSession>
+    {
+        readonly RankedSession session;
+        readonly string[] frames;
+
+        public HighScoreTests(RankedSession session)
+        {
+            this.session = session;
+            frames = session.Output.Split("--- frame ");
+        }
+
+        int FirstFrame(string text, int from = 0)
+        {
+            return Array.FindIndex(frames, from, f => f.Contains(text));
+        }
+
+        [Fact]
+        public void RankedSessionAsksTheNameWithTheGamertagThenListsIt()
+        {
+            string tag = Environment.UserName.Substring(0, Math.Min(10, Environment.UserName.Length));
+            int keyboard = FirstFrame("Enter Your Name");
+            Assert.True(keyboard > FirstFrame("Capitals High Score  [255,0,0]"), session.Output);
+            Assert.Contains("\n" + tag + "  [", frames[keyboard]);
+            int typed = FirstFrame("\nGEO  [", keyboard);
+            int list = FirstFrame("High Scores / Capitals", typed);
+            Assert.True(typed > 0 && list > 0, session.Output);
+            Assert.Contains("GEO  [", frames[list]);
+            Assert.Contains("<playerName>GEO</playerName>", File.ReadAllText(Path.Combine(session.Run.SaveFolder, "HighScores.xml")));
+            Assert.Contains("Globe Clicker  [", session.LastScreen);
+        }
+
+        [Fact]
+        public void HighScoresOfTheLastRunShowFromTheMainMenuInTheChosenUnit()
+        {
+            string saved = File.ReadAllText(Path.Combine(session.Run.SaveFolder, "HighScores.xml"));
+            double miles = double.Parse(saved.Split("GEO</playerName>")[1].Split("<averageAccuracyMiles>")[1].Split('<')[0], CultureInfo.InvariantCulture);
+            File.WriteAllText(Path.Combine(session.Run.SaveFolder, "Settings.xml"),
+                "<?xml version=\"1.0\"?><SaveData><Sensitivity>5</Sensitivity><Units>Km</Units>" +
+                "<BordersColorIndex>0</BordersColorIndex><BordersActive>true</BordersActive><lang>English</lang></SaveData>");
+
+            // A new start in trial mode: High Scores, then right, left, left, B.
+            string output = session.Run.Play(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 3, 20) + RankedSession.Press("A", 1, 60)
+                + RankedSession.Press("DPadRight", 1, 60) + RankedSession.Press("DPadLeft", 2, 60) + RankedSession.Press("B", 1, 60)).Output;
+            string[] lists = output.Split("High Scores / ");
+            Assert.True(lists.Length > 4, output);
+            Assert.StartsWith("Challenge", lists[1]);
+            Assert.Contains("No score yet", lists[1]);
+            Assert.StartsWith("Capitals", lists[2]);
+            Assert.Contains("GEO  [", lists[2]);
+            Assert.Contains("(Km)", lists[2]);
+            Assert.Contains(((int)(miles * 1.609344)).ToString("#,0", new NumberFormatInfo { NumberGroupSeparator = " " }) + "  [", lists[2]);
+            Assert.StartsWith("Challenge", lists[3]);
+            Assert.StartsWith("South America", lists[4]);
+            Assert.Contains("High Scores  [255,0,0]", session.Run.LastScreen);
+        }
+    }
+
+    /// <summary>
+    /// Job 22, in a process of its own: a save takes a few frames only while its serializer is
+    /// new to the process, so a warm test process may finish one between two frames.
+    /// </summary>
+    public class SavingNoticeTests
+    {
+        [Fact]
+        public void SavingNoticeShowsWhileTheSettingsAreWritten()
+        {
+            GameRun run = new GameRun();
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GeoGame).Assembly.Location + "\"")
+                { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["HOME"] = run.Home;
+            start.Environment["LANG"] = "en_US.UTF-8";
+            using (Process game = Process.Start(start))
+            {
+                // Settings, Sensitivity, one step right, then B leaves and saves.
+                game.StandardInput.Write(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 2, 20) + RankedSession.Press("A", 2, 60)
+                    + RankedSession.Press("DPadRight", 1, 30) + RankedSession.Press("B", 1, 120));
+                game.StandardInput.Close();
+                string output = game.StandardOutput.ReadToEnd();
+                game.WaitForExit();
+                Assert.Contains("Saving... Please do not quit the game.", output);
+                Assert.DoesNotContain("Saving...", output.Substring(output.LastIndexOf("--- frame ")));
+            }
+            Assert.Contains("<Sensitivity>6</Sensitivity>", File.ReadAllText(Path.Combine(run.SaveFolder, "Settings.xml")));
+        }
+    }
+}
