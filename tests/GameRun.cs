@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
@@ -55,6 +56,26 @@ namespace geo.Tests
                 Output = printed.ToString();
                 return this;
             }
+        }
+
+        /// <summary>
+        /// Starts the built game as a process of its own, as the README's start command does: a
+        /// new runtime, so the first loads and saves take the time they take on a player's start.
+        /// </summary>
+        public GameRun PlayProcess(string script)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GeoGame).Assembly.Location + "\"")
+                { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["HOME"] = Home;
+            start.Environment["LANG"] = "en_US.UTF-8";
+            using (Process game = Process.Start(start))
+            {
+                game.StandardInput.Write(script);
+                game.StandardInput.Close();
+                Output = game.StandardOutput.ReadToEnd();
+                game.WaitForExit();
+            }
+            return this;
         }
 
         /// <summary>The texts of the last printed frame that holds text.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -96,22 +95,11 @@ namespace geo.Tests
         [Fact]
         public void SavingNoticeShowsWhileTheSettingsAreWritten()
         {
-            GameRun run = new GameRun();
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GeoGame).Assembly.Location + "\"")
-                { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["HOME"] = run.Home;
-            start.Environment["LANG"] = "en_US.UTF-8";
-            using (Process game = Process.Start(start))
-            {
-                // Settings, Sensitivity, one step right, then B leaves and saves.
-                game.StandardInput.Write(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 2, 20) + RankedSession.Press("A", 2, 60)
-                    + RankedSession.Press("DPadRight", 1, 30) + RankedSession.Press("B", 1, 120));
-                game.StandardInput.Close();
-                string output = game.StandardOutput.ReadToEnd();
-                game.WaitForExit();
-                Assert.Contains("Saving... Please do not quit the game.", output);
-                Assert.DoesNotContain("Saving...", output.Substring(output.LastIndexOf("--- frame ")));
-            }
+            // Settings, Sensitivity, one step right, then B leaves and saves.
+            GameRun run = new GameRun().PlayProcess(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 2, 20) + RankedSession.Press("A", 2, 60)
+                + RankedSession.Press("DPadRight", 1, 30) + RankedSession.Press("B", 1, 120));
+            Assert.Contains("Saving... Please do not quit the game.", run.Output);
+            Assert.DoesNotContain("Saving...", run.Output.Substring(run.Output.LastIndexOf("--- frame ")));
             Assert.Contains("<Sensitivity>6</Sensitivity>", File.ReadAllText(Path.Combine(run.SaveFolder, "Settings.xml")));
         }
     }

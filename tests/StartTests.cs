@@ -9,7 +9,7 @@ namespace geo.Tests
         [Fact]
         public void StartLoadsThenSplashWaitsForAPadThenMainMenu()
         {
-            GameRun run = new GameRun().Play("wait 700\n" + GameRun.ToMainMenu);
+            GameRun run = new GameRun().PlayProcess(GameRun.ToMainMenu);
             string output = run.Output;
 
             int loading = output.IndexOf("LOADING ");
