@@ -31,8 +31,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public Color(byte r, byte g, byte b, byte a) { R = r; G = g; B = b; A = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public Color(float r, float g, float b, float a) { R = ToByte(r); G = ToByte(g); B = ToByte(b); A = ToByte(a); }
-        public Color(Vector3 v) : this(v.X, v.Y, v.Z) { }
-        public Color(Vector4 v) : this(v.X, v.Y, v.Z, v.W) { }
         public Color(Color rgb, byte a) { R = rgb.R; G = rgb.G; B = rgb.B; A = a; }
         public Color(Color rgb, float a) { R = rgb.R; G = rgb.G; B = rgb.B; A = ToByte(a); }
 
@@ -244,7 +242,6 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public const int CharWidth = 16;
         public int LineSpacing { get; set; } = 32;
-        public float Spacing { get; set; }
 
         public Vector2 MeasureString(string text)
         {
@@ -255,7 +252,6 @@ namespace Microsoft.Xna.Framework.Graphics
             return new Vector2(longest * CharWidth, lines.Length * LineSpacing);
         }
 
-        public Vector2 MeasureString(StringBuilder text) { return MeasureString(text.ToString()); }
     }
 
     public class SpriteBatch : IDisposable
@@ -282,7 +278,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Begin() { }
         public void Begin(SpriteBlendMode blendMode) { }
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
-        public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode, Matrix transformMatrix) { }
         public void End() { }
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { }
@@ -348,13 +343,10 @@ namespace Microsoft.Xna.Framework.Graphics
     public class EffectParameter
     {
         public object Value { get; private set; }
-        public void SetValue(object value) { Value = value; }
+        public void SetValue(Vector4 value) { Value = value; }
+        public void SetValue(Vector4[] value) { Value = value; }
         public void SetValue(float value) { Value = value; }
         public void SetValue(Matrix value) { Value = value; }
-        public void SetValue(Vector2 value) { Value = value; }
-        public void SetValue(Vector3 value) { Value = value; }
-        public void SetValue(Vector4 value) { Value = value; }
-        public void SetValue(Texture value) { Value = value; }
     }
 
     /// <summary>Parameters and techniques of any name exist on first use.</summary>
@@ -457,7 +449,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public float Alpha { get; set; }
         public Vector3 DiffuseColor { get; set; }
         public Vector3 SpecularColor { get; set; }
-        public Vector3 AmbientLightColor { get; set; }
         public BasicDirectionalLight DirectionalLight0 { get; private set; }
         public BasicDirectionalLight DirectionalLight1 { get; private set; }
         public BasicDirectionalLight DirectionalLight2 { get; private set; }

@@ -75,7 +75,6 @@ namespace Microsoft.Xna.Framework.Input
         public GamePadThumbSticks ThumbSticks { get; private set; }
         public GamePadTriggers Triggers { get; private set; }
         public bool IsButtonDown(Buttons button) { return (held & button) == button; }
-        public bool IsButtonUp(Buttons button) { return (held & button) != button; }
     }
 
     public static class GamePad

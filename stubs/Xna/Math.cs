@@ -19,7 +19,6 @@ namespace Microsoft.Xna.Framework
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
         public static float Lerp(float value1, float value2, float amount) { return value1 + (value2 - value1) * amount; }
         public static float Max(float value1, float value2) { return Math.Max(value1, value2); }
-        public static float Min(float value1, float value2) { return Math.Min(value1, value2); }
         public static float SmoothStep(float value1, float value2, float amount)
         {
             float t = Clamp(amount, 0, 1);
@@ -38,12 +37,6 @@ namespace Microsoft.Xna.Framework
         public int X, Y, Width, Height;
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
         public static Rectangle Empty { get { return new Rectangle(); } }
-        public int Left { get { return X; } }
-        public int Right { get { return X + Width; } }
-        public int Top { get { return Y; } }
-        public int Bottom { get { return Y + Height; } }
-        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
-        public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Rectangle && this == (Rectangle)obj; }
@@ -55,28 +48,18 @@ namespace Microsoft.Xna.Framework
     {
         public float X, Y;
         public Vector2(float x, float y) { X = x; Y = y; }
-        public Vector2(float value) { X = value; Y = value; }
         public static Vector2 Zero { get { return new Vector2(); } }
-        public static Vector2 One { get { return new Vector2(1, 1); } }
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
-        public float LengthSquared() { return X * X + Y * Y; }
         public void Normalize() { float l = Length(); X /= l; Y /= l; }
         public static Vector2 Normalize(Vector2 v) { v.Normalize(); return v; }
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
-        public static float Dot(Vector2 a, Vector2 b) { return a.X * b.X + a.Y * b.Y; }
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { return a + (b - a) * t; }
         public static Vector2 Transform(Vector2 v, Matrix m)
         {
             return new Vector2(v.X * m.M11 + v.Y * m.M21 + m.M41, v.X * m.M12 + v.Y * m.M22 + m.M42);
         }
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
         public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
-        public static Vector2 operator *(float s, Vector2 a) { return new Vector2(a.X * s, a.Y * s); }
-        public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
         public static Vector2 operator /(Vector2 a, float s) { return new Vector2(a.X / s, a.Y / s); }
-        public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.X / b.X, a.Y / b.Y); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Vector2 && this == (Vector2)obj; }
@@ -88,40 +71,25 @@ namespace Microsoft.Xna.Framework
     {
         public float X, Y, Z;
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public Vector3(float value) { X = value; Y = value; Z = value; }
-        public Vector3(Vector2 v, float z) { X = v.X; Y = v.Y; Z = z; }
         public static Vector3 Zero { get { return new Vector3(); } }
         public static Vector3 One { get { return new Vector3(1, 1, 1); } }
         public static Vector3 Up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 Down { get { return new Vector3(0, -1, 0); } }
-        public static Vector3 UnitX { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 UnitY { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 Forward { get { return new Vector3(0, 0, -1); } }
 
         internal SN.Vector3 ToNumerics() { return new SN.Vector3(X, Y, Z); }
         internal static Vector3 From(SN.Vector3 v) { return new Vector3(v.X, v.Y, v.Z); }
 
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
-        public float LengthSquared() { return X * X + Y * Y + Z * Z; }
         public void Normalize() { float l = Length(); X /= l; Y /= l; Z /= l; }
         public static Vector3 Normalize(Vector3 v) { v.Normalize(); return v; }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return From(SN.Vector3.Cross(a.ToNumerics(), b.ToNumerics())); }
-        public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).Length(); }
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
         public static Vector3 SmoothStep(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(MathHelper.SmoothStep(a.X, b.X, t), MathHelper.SmoothStep(a.Y, b.Y, t), MathHelper.SmoothStep(a.Z, b.Z, t));
         }
         public static Vector3 Transform(Vector3 v, Matrix m) { return From(SN.Vector3.Transform(v.ToNumerics(), m.ToNumerics())); }
-        public static Vector3 TransformNormal(Vector3 v, Matrix m) { return From(SN.Vector3.TransformNormal(v.ToNumerics(), m.ToNumerics())); }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }
         public static Vector3 operator *(Vector3 a, float s) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
-        public static Vector3 operator *(float s, Vector3 a) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
-        public static Vector3 operator *(Vector3 a, Vector3 b) { return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z); }
         public static Vector3 operator /(Vector3 a, float s) { return new Vector3(a.X / s, a.Y / s, a.Z / s); }
         public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -134,7 +102,6 @@ namespace Microsoft.Xna.Framework
     {
         public float X, Y, Z, W;
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-        public Vector4(Vector3 v, float w) { X = v.X; Y = v.Y; Z = v.Z; W = w; }
         public static Vector4 Transform(Vector4 v, Matrix m)
         {
             SN.Vector4 r = SN.Vector4.Transform(new SN.Vector4(v.X, v.Y, v.Z, v.W), m.ToNumerics());
@@ -170,19 +137,14 @@ namespace Microsoft.Xna.Framework
             get { return new Vector3(M41, M42, M43); }
             set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
         }
-        public Vector3 Up { get { return new Vector3(M21, M22, M23); } }
-        public Vector3 Forward { get { return new Vector3(-M31, -M32, -M33); } }
-        public Vector3 Right { get { return new Vector3(M11, M12, M13); } }
 
         public static Matrix CreateRotationX(float radians) { return From(SN.Matrix4x4.CreateRotationX(radians)); }
         public static Matrix CreateRotationY(float radians) { return From(SN.Matrix4x4.CreateRotationY(radians)); }
         public static Matrix CreateRotationZ(float radians) { return From(SN.Matrix4x4.CreateRotationZ(radians)); }
         public static Matrix CreateScale(float scale) { return From(SN.Matrix4x4.CreateScale(scale)); }
         public static Matrix CreateScale(float x, float y, float z) { return From(SN.Matrix4x4.CreateScale(x, y, z)); }
-        public static Matrix CreateScale(Vector3 scales) { return From(SN.Matrix4x4.CreateScale(scales.ToNumerics())); }
         public static Matrix CreateTranslation(float x, float y, float z) { return From(SN.Matrix4x4.CreateTranslation(x, y, z)); }
         public static Matrix CreateTranslation(Vector3 position) { return From(SN.Matrix4x4.CreateTranslation(position.ToNumerics())); }
-        public static Matrix CreateFromAxisAngle(Vector3 axis, float angle) { return From(SN.Matrix4x4.CreateFromAxisAngle(axis.ToNumerics(), angle)); }
         public static Matrix CreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
         {
             return From(SN.Matrix4x4.CreateLookAt(cameraPosition.ToNumerics(), cameraTarget.ToNumerics(), cameraUpVector.ToNumerics()));
@@ -205,7 +167,6 @@ namespace Microsoft.Xna.Framework
             SN.Matrix4x4.Invert(matrix.ToNumerics(), out r);
             return From(r);
         }
-        public static Matrix Transpose(Matrix matrix) { return From(SN.Matrix4x4.Transpose(matrix.ToNumerics())); }
         public static Matrix operator *(Matrix a, Matrix b) { return From(a.ToNumerics() * b.ToNumerics()); }
         public static bool operator ==(Matrix a, Matrix b) { return a.ToNumerics() == b.ToNumerics(); }
         public static bool operator !=(Matrix a, Matrix b) { return !(a == b); }
