@@ -18,6 +18,12 @@ namespace geo.Tests
         /// <summary>The splash and loading frames, then A pressed and released: the pad is chosen.</summary>
         public const string ToMainMenu = "wait 900\nA\n\nwait 240\n";
 
+        /// <summary>A button pressed for a frame and released, then `wait` frames; `times` over.</summary>
+        public static string Press(string button, int wait = 10, int times = 1)
+        {
+            return string.Concat(System.Linq.Enumerable.Repeat(button + "\n\nwait " + wait + "\n", times));
+        }
+
         public string Home { get; private set; }
         public string Output { get; private set; }
         public string SaveFolder { get { return Path.Combine(Home, "SavedGames", GeoGame.GameName); } }

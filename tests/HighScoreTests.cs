@@ -1,19 +1,15 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using Xunit;
+
+using static geo.Tests.GameRun;
 
 namespace geo.Tests
 {
     /// <summary>One full-version custom game that ranks, a typed name, then the list shown.</summary>
     public class RankedSession
     {
-        public static string Press(string button, int times = 1, int wait = 10)
-        {
-            return string.Concat(Enumerable.Repeat(button + "\n\nwait " + wait + "\n", times));
-        }
-
         public readonly GameRun Run = new GameRun();
         public readonly string Output, LastScreen;
 
@@ -21,9 +17,9 @@ namespace geo.Tests
         {
             // Custom Game, Capitals, Day; A drops, skips and ends the session, then the name is
             // cleared (stray A's may have typed letters) and GEO typed; X finishes, A leaves the list.
-            Output = Run.Play(GameRun.ToMainMenu + Press("DPadDown", 1, 30) + Press("A", 2, 60) + Press("A", 52, 28)
-                + "wait 120\n" + Press("B", 12) + Press("DPadRight", 6) + Press("A") + Press("DPadLeft", 2) + Press("A")
-                + Press("DPadDown") + Press("A") + Press("X", 1, 200) + Press("A", 1, 60), fullVersion: true).Output;
+            Output = Run.Play(GameRun.ToMainMenu + Press("DPadDown", 30) + Press("A", 60, 2) + Press("A", 28, 52)
+                + "wait 120\n" + Press("B", 10, 12) + Press("DPadRight", 10, 6) + Press("A") + Press("DPadLeft", 10, 2) + Press("A")
+                + Press("DPadDown") + Press("A") + Press("X", 200) + Press("A", 60), fullVersion: true).Output;
             LastScreen = Run.LastScreen;
         }
     }
@@ -70,8 +66,8 @@ namespace geo.Tests
                 "<BordersColorIndex>0</BordersColorIndex><BordersActive>true</BordersActive><lang>English</lang></SaveData>");
 
             // A new start in trial mode: High Scores, then right, left, left, B.
-            string output = session.Run.Play(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 3, 20) + RankedSession.Press("A", 1, 60)
-                + RankedSession.Press("DPadRight", 1, 60) + RankedSession.Press("DPadLeft", 2, 60) + RankedSession.Press("B", 1, 60)).Output;
+            string output = session.Run.Play(GameRun.ToMainMenu + Press("DPadDown", 20, 3) + Press("A", 60)
+                + Press("DPadRight", 60) + Press("DPadLeft", 60, 2) + Press("B", 60)).Output;
             string[] lists = output.Split("High Scores / ");
             Assert.True(lists.Length > 4, output);
             Assert.StartsWith("Challenge", lists[1]);
@@ -96,8 +92,8 @@ namespace geo.Tests
         public void SavingNoticeShowsWhileTheSettingsAreWritten()
         {
             // Settings, Sensitivity, one step right, then B leaves and saves.
-            GameRun run = new GameRun().PlayProcess(GameRun.ToMainMenu + RankedSession.Press("DPadDown", 2, 20) + RankedSession.Press("A", 2, 60)
-                + RankedSession.Press("DPadRight", 1, 30) + RankedSession.Press("B", 1, 120));
+            GameRun run = new GameRun().PlayProcess(GameRun.ToMainMenu + Press("DPadDown", 20, 2) + Press("A", 60, 2)
+                + Press("DPadRight", 30) + Press("B", 120));
             Assert.Contains("Saving... Please do not quit the game.", run.Output);
             Assert.DoesNotContain("Saving...", run.Output.Substring(run.Output.LastIndexOf("--- frame ")));
             Assert.Contains("<Sensitivity>6</Sensitivity>", File.ReadAllText(Path.Combine(run.SaveFolder, "Settings.xml")));

@@ -1,5 +1,5 @@
 using Xunit;
-using static geo.Tests.Steps;
+using static geo.Tests.GameRun;
 
 namespace geo.Tests
 {

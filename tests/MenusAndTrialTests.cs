@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static geo.Tests.GameRun;
 using static geo.Tests.Steps;
 
 namespace geo.Tests
@@ -46,9 +47,6 @@ namespace geo.Tests
 
     public static class Steps
     {
-        /// <summary>A button pressed for a frame, released, then `wait` frames.</summary>
-        public static string Press(string button, int wait) { return button + "\n\nwait " + wait + "\n"; }
-
         /// <summary>The first printed frame after the text `after` that holds `text`.</summary>
         public static string Frame(string output, string text, string after = null)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static geo.Tests.GameRun;
 using static geo.Tests.Steps;
 
 namespace geo.Tests
