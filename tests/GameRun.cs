@@ -26,6 +26,8 @@ namespace geo.Tests
 
         public string Home { get; private set; }
         public string Output { get; private set; }
+        public string Errors { get; private set; }
+        public int ExitCode { get; private set; }
         public string SaveFolder { get { return Path.Combine(Home, "SavedGames", GeoGame.GameName); } }
 
         public GameRun(string home = null)
@@ -67,19 +69,23 @@ namespace geo.Tests
         /// <summary>
         /// Starts the built game as a process of its own, as the README's start command does: a
         /// new runtime, so the first loads and saves take the time they take on a player's start.
+        /// gameDll is another copy of the built game to start.
         /// </summary>
-        public GameRun PlayProcess(string script)
+        public GameRun PlayProcess(string script, string gameDll = null)
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GeoGame).Assembly.Location + "\"")
-                { RedirectStandardInput = true, RedirectStandardOutput = true };
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + (gameDll ?? typeof(GeoGame).Assembly.Location) + "\"")
+                { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["HOME"] = Home;
             start.Environment["LANG"] = "en_US.UTF-8";
             using (Process game = Process.Start(start))
             {
                 game.StandardInput.Write(script);
                 game.StandardInput.Close();
+                System.Threading.Tasks.Task<string> errors = game.StandardError.ReadToEndAsync();
                 Output = game.StandardOutput.ReadToEnd();
                 game.WaitForExit();
+                Errors = errors.Result;
+                ExitCode = game.ExitCode;
             }
             return this;
         }

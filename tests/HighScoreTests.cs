@@ -83,8 +83,9 @@ namespace geo.Tests
     }
 
     /// <summary>
-    /// Job 22, in a process of its own: a save takes a few frames only while its serializer is
-    /// new to the process, so a warm test process may finish one between two frames.
+    /// Job 22. The notice is seen in a process of its own: a save takes a few frames only while
+    /// its serializer is new to the process, so a warm test process may finish one between two
+    /// frames.
     /// </summary>
     public class SavingNoticeTests
     {
@@ -97,6 +98,22 @@ namespace geo.Tests
             Assert.Contains("Saving... Please do not quit the game.", run.Output);
             Assert.DoesNotContain("Saving...", run.Output.Substring(run.Output.LastIndexOf("--- frame ")));
             Assert.Contains("<Sensitivity>6</Sensitivity>", File.ReadAllText(Path.Combine(run.SaveFolder, "Settings.xml")));
+        }
+
+        [Fact]
+        public void ASaveAskedWhileAnotherSaveRunsIsSkippedAndCanBeAskedAgain()
+        {
+            using (GeoGame game = new GeoGame())
+            {
+                GeoGame.CallBacks callBacks = new GeoGame.CallBacks(game);
+                game.state = new GeoGame.State(callBacks);
+                game.state.savingInProgress = true;
+                GeoGame.BackgroundLaunch launch = new GeoGame.BackgroundLaunch(callBacks);
+                launch.Launch(GeoGame.BackgroundLaunch.ID.SaveSettings);
+                launch.Launch(GeoGame.BackgroundLaunch.ID.SaveHighScores);
+                Assert.True(launch.isFinished(GeoGame.BackgroundLaunch.ID.SaveSettings));
+                Assert.True(launch.isFinished(GeoGame.BackgroundLaunch.ID.SaveHighScores));
+            }
         }
     }
 }

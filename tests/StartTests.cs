@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace geo.Tests
@@ -19,6 +20,26 @@ namespace geo.Tests
             Assert.Contains("/ 10", output);
             // Once A is released the pad is chosen and the prompt is gone.
             Assert.DoesNotContain("Press any button", output.Substring(menu));
+        }
+
+        [Fact]
+        public void AFailureWhileTheGameRunsIsReportedAndEndsWithAnErrorCode()
+        {
+            // A copy of the built game whose English strings lack the splash prompt.
+            string built = Path.GetDirectoryName(typeof(GeoGame).Assembly.Location);
+            string copy = Directory.CreateTempSubdirectory("geo-game").FullName;
+            foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, Path.GetRelativePath(built, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string strings = Path.Combine(copy, "Content", "Data", "strings", "programStrings-EN.csv");
+            File.WriteAllLines(strings, File.ReadAllLines(strings).Where(line => !line.StartsWith("\"PRESS_ANY_KEY\"")));
+
+            GameRun run = new GameRun().PlayProcess("wait 1200\n", Path.Combine(copy, "geo.dll"));
+            Assert.Equal(1, run.ExitCode);
+            Assert.Contains("PRESS_ANY_KEY", run.Errors);
         }
 
         [Fact]

@@ -205,6 +205,8 @@ namespace geo
             effect.World = transform;
             effect.View = viewMatrix;
             effect.Projection = projMatrix;
+            effect.TextureEnabled = true;
+            effect.Texture = tex;
             effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
@@ -213,8 +215,6 @@ namespace geo
                 // so later draws keep the previous state.
                 CullMode old = graphicsD.RenderState.CullMode;
                 graphicsD.RenderState.CullMode = CullMode.None;
-                effect.TextureEnabled = true;
-                effect.Texture = tex;
                 // Primitive count is the triangle count (30), not the index count.
                 graphicsD.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, arrayForThisInstance, 0, arrayForThisInstance.Length, indexArray, 0, nbTriangles);
                 graphicsD.RenderState.CullMode = old;
@@ -256,6 +256,8 @@ namespace geo
                 // Phase in [0, 1) advancing by 1/90 per frame, so one cycle of the wave takes 90
                 // Update calls.
                 float pulseRatio = (float)(frameCounter % pulseNbFrames) / ((float)pulseNbFrames);
+                // The flat frame is built again when animation is turned off.
+                reset();
                 arrayForThisInstance = UpdateAnim(pulseRatio, gameTime, isFlagFixedOnTheRight);
                 frameCounter = (frameCounter + 1) % pulseNbFrames;
             }

@@ -246,7 +246,7 @@ namespace geo
                 case LoadingStatus.UI:
                     menu = new geo.UI.ScreenManager(this, UI.texBlank);
                     menu.LoadMenus(UI.texBlank, UI.texMyNameHorizontal, locData);
-                    this.Components.Add(menu);
+                    lock (Components) this.Components.Add(menu);
                     menu.roundLineManagerInit(base.GraphicsDevice, Content);
 
                     // Strings can only be resolved once the menus exist, so the language is
@@ -270,7 +270,7 @@ namespace geo
             if (record != null && record.IsWritingToDisk)
                 return;
             currentFrame++;
-            base.Update(gameTime);
+            lock (Components) base.Update(gameTime);
   
   
             // Until every startup step is done, only the splash screen runs. Other systems may
@@ -1580,19 +1580,25 @@ menu.keyboardScreen.Value);
             }
             /// <summary>
             /// Losing a pad pauses play unless the game is between sessions or already paused.
-            /// Reconnecting toggles pause back.
+            /// Reconnecting undoes only the pause that the disconnect made.
             /// </summary>
             public void EventPadDisconnect()
             {
                 game.menu.padDisconnect.Enable();
                 if (game.state.current != State.StateType.BETWEEN_SESSIONS && !game.state.isPaused)
+                {
+                    game.state.PauseActivatedBecauseOfPadDisconnect = true;
                     SwitchPause();
+                }
             }
             public void EventPadReconnect()
             {
                 game.menu.padDisconnect.Disable();
-                if (game.state.current != State.StateType.BETWEEN_SESSIONS)
+                if (game.state.PauseActivatedBecauseOfPadDisconnect)
+                {
+                    game.state.PauseActivatedBecauseOfPadDisconnect = false;
                     SwitchPause();
+                }
             }
             public string CurrentPlayerIndexString
             {
@@ -1860,7 +1866,7 @@ menu.keyboardScreen.Value);
                         {
                             // Only frames where input is allowed are counted, so the globe's
                             // fly-in and any open menu add no time.
-                            score.currentSpeed += gameTime.ElapsedGameTime.Milliseconds;
+                            score.currentSpeed += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                             // Capped at 99.9 s.
                             score.currentSpeed = MathHelper.Clamp(score.currentSpeed, 0f, 99900f);
                             // No time penalty below 3 s. After that the 300 points fall linearly
@@ -4448,11 +4454,10 @@ menu.keyboardScreen.Value);
             {
                 currentStepNumber++;
                 ScoreMin += ScoreMinIncrement;
+                Planets.SkinID previousSkinID = SkinID;
                 SkinID = (Planets.SkinID)(SkinID + 1);
                 if (! Enum.IsDefined(typeof(Planets.SkinID), SkinID))
                     SkinID = Planets.SkinID.Day;
-
-                Planets.SkinID previousSkinID = SkinID;
 
                 // Steps has 10 entries, so the borders change on levels 10, 20 and so on.
                 if (currentStepNumber % Steps.Count() == 0)
@@ -4532,7 +4537,7 @@ menu.keyboardScreen.Value);
                         break;
                     case ID.SaveSettings:
                         // A save is skipped while another save is in progress. Its finished flag
-                        // has already been cleared, though, so that id stays unfinished.
+                        // is set back, so that id can be launched again.
                         if (!gameCallBacks.SavingInProgress)
                         {
                             ThreadSaveSettings = new Utils.Threading.ManagedThread(System.Threading.ThreadPriority.Normal);
@@ -4540,6 +4545,8 @@ menu.keyboardScreen.Value);
                                 gameCallBacks.SaveUserSettings,
                                 callBackFinished_NotifyEndSaving_KillOnFinish, (int)id));
                         }
+                        else
+                            finisedStates[(int)id] = true;
                         break;
                     case ID.SaveHighScores:
                         if (!gameCallBacks.SavingInProgress)
@@ -4549,6 +4556,8 @@ menu.keyboardScreen.Value);
                                 gameCallBacks.SaveHighScores,
                                 callBackFinished_NotifyEndSaving_KillOnFinish, (int)id));
                         }
+                        else
+                            finisedStates[(int)id] = true;
                         break;
                     case ID.StartupLoadContent:
                         ThreadStartupLoadContent = new Utils.Threading.ManagedThread(System.Threading.ThreadPriority.Highest);
@@ -4713,6 +4722,7 @@ menu.keyboardScreen.Value);
             public StatusContentLoad statusContentLoad = new StatusContentLoad();
             public bool MarketPlaceCalled = false;
             public bool PauseActivatedBecauseOfNotVisible = false;
+            public bool PauseActivatedBecauseOfPadDisconnect = false;
             private Texture2D gamerPic;
             public Texture2D GamerPic {get {return gamerPic;} set {gamerPic = value;}}
 

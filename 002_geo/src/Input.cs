@@ -325,6 +325,7 @@ namespace geo
             if (!game.callBacks.UserSettingsIsLoaded){
                 // Previous state is still kept current while skipping input. When handling
                 // resumes, a button held during the pause does not produce a false release edge.
+                padState = padGetState(playerIndex, true);
                 UpdatePreviousStates();
                 return;
             }

@@ -143,8 +143,8 @@ namespace geo
 		private void LoadThisFile(string filename, Dictionary<int, string> dico, bool isWorldHeritage)
 		{
 			// loads and parses a localization file, and fills dictionnary
-			StreamReader flux = new StreamReader(filename);
 			string oneLine;
+			using (StreamReader flux = new StreamReader(filename))
 			while ((oneLine = flux.ReadLine()) != null)
 			{
 				// Doubled quotes are deleted before splitting, so an escaped quote inside a field
@@ -244,7 +244,7 @@ namespace geo
 					{
 						if (dico[hashCode] != data)
 						{
-							throw new Exception("error building dico : hashCode %d matches 2 strings : %s and %s" + dico[hashCode] + " and " + data);
+							throw new Exception("error building dico : hashCode " + hashCode + " matches 2 strings : " + dico[hashCode] + " and " + data);
 						}
 					}
 				}

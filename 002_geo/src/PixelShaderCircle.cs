@@ -24,6 +24,7 @@ namespace geo
         {
             this.device = device;
 
+            Dispose();
             decl = new VertexDeclaration(device, QuadVertex.Elements);
 
             // Half-pixel shift of the texture coordinates, for the Direct3D 9 texel-to-pixel

@@ -15,8 +15,10 @@ namespace geo
                 {
                     game.Run();
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Console.Error.WriteLine(e);
+                    Environment.ExitCode = 1;
                 }
         }
     }

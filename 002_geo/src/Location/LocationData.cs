@@ -843,7 +843,7 @@ namespace geo.Location
             double long2 = MathHelper.ToRadians(a2.angleLong);
             // Spherical law of cosines with an earth radius of 3963 miles. Example: two points 1
             // degree apart on the equator give 3963 * 0.01745, about 69 miles.
-            double distance = 3963 * Math.Acos(Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1));
+            double distance = 3963 * Math.Acos(Math.Min(1.0d, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1)));
             return distance;
         }
         public static string calculateDistanceString(double distanceMiles)

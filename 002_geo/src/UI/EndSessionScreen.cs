@@ -352,7 +352,7 @@ namespace geo.UI
                 int widthRetry = texRetry.Width + (int)PadSmall.X // icon
                     + (int)strDraw.MeasureString(stringRetry).X;
                 posTexRetry = new Rectangle(
-                    (int)posValuesColumns.X - widthRetry / 2, (int)posValuesColumns.Y - posTexRetry.Height / 2,
+                    (int)posValuesColumns.X - widthRetry / 2, (int)posValuesColumns.Y - texRetry.Height / 2,
                     texRetry.Width, texRetry.Height);
                 posStringRetry = new Vector2(
                     posTexRetry.X + posTexRetry.Width + PadSmall.X,

@@ -137,9 +137,8 @@ namespace geo.UI
                         screenState = ScreenManager.ScreenState.Active;
                     break;
                 case ScreenManager.ScreenState.TransitionOff:
-                    // The off fade is also timed with transitionOnTime, so TransitionOffTime has
-                    // no effect here.
-                    if (UpdateTransition(gameTime, transitionOnTime, 1))
+                    // The off fade is timed with TransitionOffTime.
+                    if (UpdateTransition(gameTime, transitionOffTime, 1))
                         screenState = ScreenManager.ScreenState.TransitionOff;
                     else
                         screenState = ScreenManager.ScreenState.Hidden;

@@ -223,7 +223,7 @@ namespace geo.UI
                     break;
                 case OverlayTypeY.Top: overlayPosY = (int)(vh * 0.1f);
                     break;
-                case OverlayTypeY.Center: overlayPosY = (int)( ((float)vh) * 0.5f) - (int)(((float)textDim.Y )/ 2);
+                case OverlayTypeY.Center: overlayPosY = (int)( ((float)vh) * 0.5f) - (int)(((float)textDim.Y )/ 2) - (int)PadBig.Y;
                     break;
                 case OverlayTypeY.Down: overlayPosY = (int)(((float)vh) * 0.85f);
                     break;

@@ -228,7 +228,8 @@ namespace geo.UI
                 stringAccPts    = "+ "+Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy);
             }
 
-            stringAccPts    = Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy)+ " "+messagePts;
+            if (!perfectAccuracy)
+                stringAccPts    = Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy)+ " "+messagePts;
             posAccuracyPts  = new Vector2(posIconDistance.X + posIconDistance.Width + (int)pad.X + (int)(slidersWidth*0.5f) - (int)(strDrawNumbers.MeasureString(stringAccPts).X/2),
                                           sliderAcc.MeanY - strDrawNumbers.FontDecalageForHalfHeight("1500").Y);
         }
