@@ -25,7 +25,7 @@ namespace geo
 		/// </summary>
 		private const int nbBandes = 13;
 		private const int nbTriangles = 2 * nbBandes;
-		private const int nbVertex = 2 * nbTriangles;
+		private const int nbVertex = 2 * (nbBandes + 1);
 		private const int nbVertexDividedByTwo = nbVertex / 2;
 
 		private const float flagOndulationMax = 0.08f;
@@ -182,6 +182,8 @@ namespace geo
 			this.effect.World = transform;
 			this.effect.View = viewMatrix;
 			this.effect.Projection = projMatrix;
+			this.effect.TextureEnabled = true;
+			this.effect.Texture = tex;
 
 			this.effect.Begin ();
 
@@ -193,9 +195,6 @@ namespace geo
 				// mode is restored so that later draws keep their own setting.
 				CullMode savedMode = this.graphicsD.RenderState.CullMode;
 				this.graphicsD.RenderState.CullMode = CullMode.None;
-
-				this.effect.TextureEnabled = true;
-				this.effect.Texture = tex;
 
 				graphicsD.DrawUserIndexedPrimitives<VertexPositionNormalTexture> (
 					PrimitiveType.TriangleList, 
@@ -230,7 +229,8 @@ namespace geo
 		public void Update(GameTime gameTime, bool isFlagFixedOnTheRight)
 		{
 			// With animation off, the pose is built once and reused until reset() is called.
-			// Toggling the option back on resumes the wave from the stored frameCounter.
+			// Toggling the option back on resumes the wave from the stored frameCounter, and
+			// clears the pose so that turning it off again rebuilds it.
 			if (!this.game.userData.settings.optionsFlagAnimActif) 
 			{
 				if (!this.arrayNoAnimIsBuild) 
@@ -244,6 +244,7 @@ namespace geo
 				// One wave cycle every 90 Update calls. The speed is tied to the update rate, not
 				// to elapsed time.
 				float pulseRatio = (frameCounter % pulseNbFrames) / (float)pulseNbFrames;
+				reset ();
 				this.arrayForThisInstance = UpdateAnim (pulseRatio, gameTime, isFlagFixedOnTheRight);
 				frameCounter = (frameCounter + 1) % pulseNbFrames;
 			}
@@ -288,7 +289,7 @@ namespace geo
 
 				float ratioFlag = (float)i / (float)nbVertexDividedByTwo;
 
-				// Columns before this ratio stay still; with 26 steps this excludes only i = 0
+				// Columns before this ratio stay still; with 14 steps this excludes only i = 0
 				// (ratio 0), so the fixed edge keeps its position.
 				if (ratioFlag > ratioBeforeOndulation)
 				{

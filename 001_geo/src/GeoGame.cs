@@ -455,6 +455,7 @@ namespace geo
 
                 if (game.state.current != State.StateType.BETWEEN_SESSIONS && !game.state.isPaused)
                 {
+                    game.state.PauseActivatedBecauseOfPadDisconnect = true;
                     SwitchPause();//you pause only if needed.
                 }
             }
@@ -463,10 +464,10 @@ namespace geo
                 game.menu.padDisconnect.Disable();
 
                 //restore correct state as when pad is disconnected.
-                if (game.state.current != State.StateType.BETWEEN_SESSIONS)
+                if (game.state.PauseActivatedBecauseOfPadDisconnect)
                 {
-                    // Only unpauses if EventPadDisconnect paused. This assumes the game was not
-                    // already paused before the disconnect.
+                    // Only unpauses if EventPadDisconnect paused.
+                    game.state.PauseActivatedBecauseOfPadDisconnect = false;
                     SwitchPause();
                 }
             }
@@ -2346,6 +2347,7 @@ namespace geo
             public StateType current;
             public bool savingInProgress;
             public bool isPaused;
+            public bool PauseActivatedBecauseOfPadDisconnect;
             public class StatusContentLoad
             {
                 public enum ID { Init, BackgroundAndDay, Borders, Night, Done };
@@ -2833,7 +2835,7 @@ namespace geo
                         int i;
                         nbHighScores = scores.Count;
                         i = 1;
-                        while ((i - 1 < nbHighScores) && (scores[i - 1].score > newScore))
+                        while ((i - 1 < nbHighScores) && (scores[i - 1].score >= newScore))
                         {
                             i++;
                         }
@@ -3516,14 +3518,15 @@ LocationData.ListID.CAPITALS
                         ThreadLoadCountryFlag.AddTask(new Utils.Threading.ThreadTask(gameCallBacks.LoadCountryFlag, callBackFinished_KillOnFinish, (int)id));
                         break;
                     case ID.SaveSettings:
-                        // Skips the save while another save runs. The finished flag is already
-                        // false, so a later launch of this ID throws, because no callback will
-                        // reset it.
+                        // Skips the save while another save runs. The finished flag is set back,
+                        // so a later launch of this ID does not throw.
                         if (!gameCallBacks.SavingInProgress)
                         {
                             ThreadSaveSettings = new Utils.Threading.ManagedThread(System.Threading.ThreadPriority.BelowNormal);
                             ThreadSaveSettings.AddTask(new Utils.Threading.ThreadTask(gameCallBacks.SaveUserSettings, callBackFinished_NotifyEndSaving_KillOnFinish, (int)id));
                         }
+                        else
+                            finisedStates[(int)id] = true;
                         break;
                     case ID.SaveHighScores:
                         if (!gameCallBacks.SavingInProgress)
@@ -3531,6 +3534,8 @@ LocationData.ListID.CAPITALS
                             ThreadSaveHighScores = new Utils.Threading.ManagedThread(System.Threading.ThreadPriority.BelowNormal);
                             ThreadSaveHighScores.AddTask(new Utils.Threading.ThreadTask(gameCallBacks.SaveHighScores, callBackFinished_NotifyEndSaving_KillOnFinish, (int)id));
                         }
+                        else
+                            finisedStates[(int)id] = true;
                         break;
                     case ID.StartupLoadContent:
                         ThreadStartupLoadContent = new Utils.Threading.ManagedThread(System.Threading.ThreadPriority.AboveNormal);

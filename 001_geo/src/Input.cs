@@ -133,8 +133,8 @@ public class Input
                 mappingActionToKeyboard.Add(current.Value, current.Key);
             }
         }
-        // Each Buttons value is stored cast to Keys, and translateFromIn casts it back. Several
-        // buttons map to QUIT and DEBUG_MENU, so only the first of each is kept.
+        // Each Buttons value is stored cast to Keys. Several buttons map to QUIT and DEBUG_MENU,
+        // so only the first of each is kept; translateFromIn reads every mapped button instead.
         mappingActionToGamePad = new System.Collections.Generic.Dictionary<Action, Keys>();
         Dictionary<Buttons, Action>.Enumerator itp;
         itp = mappingGamePadToAction.GetEnumerator();
@@ -227,10 +227,9 @@ public class Input
 
     void readPeripherals()
     {
-        // Polls only while the last state reads as connected. The gamePadState field starts as
-        // default, which reads not connected, and nothing shown here refreshes it in that case, so
-        // a lost pad is never polled again.
-        if (gamePadState.IsConnected)
+        // Polls while a pad index is held. A lost pad gives up its index, so it is not polled
+        // again.
+        if (PadIndexFound)
         {
             gamePadState = GamePad.GetState(PlayerIndex);
             if (!gamePadState.IsConnected)
@@ -249,13 +248,11 @@ public class Input
     /// </summary>
     void translateFromIn()
     {
-        Keys padButton;
-
         // Goes through the keyboard-mapped actions only. A pad action such as ZOOM_IN, which has
         // no keyboard key, is reached through the analog trigger checks below instead.
         foreach (var aTest in mappingActionToKeyboard.Keys)
         {
-            if (keyboardState.IsKeyDown(mappingActionToKeyboard[aTest]) || (mappingActionToGamePad.TryGetValue(aTest, out padButton) && gamePadState.IsButtonDown((Microsoft.Xna.Framework.Input.Buttons)padButton)))
+            if (keyboardState.IsKeyDown(mappingActionToKeyboard[aTest]) || System.Linq.Enumerable.Any(mappingGamePadToAction, m => m.Value == aTest && gamePadState.IsButtonDown(m.Key)))
             {
                 add(aTest);
             }
@@ -314,8 +311,8 @@ public class Input
     }
 
     /// <summary>
-    /// Every action must have a keyboard key, even pad-only ones. For example,
-    /// ROTATE_ANALOG_LEFT_STICK has none, so add() throws for it.
+    /// A pad-only action, such as ROTATE_ANALOG_LEFT_STICK or ZOOM_IN, has no keyboard key and is
+    /// kept under Keys.None.
     /// </summary>
     public void add(Action action)
     {
@@ -323,12 +320,10 @@ public class Input
         bool ok;
         Keys key;
 
-        if (!mappingActionToKeyboard.ContainsKey(action))
+        if (!mappingActionToKeyboard.TryGetValue(action, out key))
         {
-            throw new Exception("!!!problem : no key associated to action " + action.ToString());
+            key = Keys.None;
         }
-
-        key = mappingActionToKeyboard[action];
 
         ok = false;
         // released() has side effects: it clears the release request and turns fastRelease on. It

@@ -93,16 +93,16 @@ namespace geo
                                 {
                                     string key = items[IndexKEY].Trim(separator);
                                     int keyH = key.GetHashCode();
-                                    // A key seen again is ignored if it is the same key. If the
-                                    // hash matches but the key differs, that is a collision and it
+                                    // A key seen again with the same text is ignored. Another
+                                    // text under the same hash (the same key or a collision)
                                     // throws.
                                     if (dicos[langIndex].ContainsKey(keyH) == false)
                                         dicos[langIndex].Add(keyH, items[IndexDATA].Trim(separator));
                                     else
                                     {
-                                        if (dicos[langIndex][keyH] != items[1].Trim(separator))
-                                            throw new Exception("error building dico : hashCode %d matches 2 strings : %s and %s"
-                                                                + dicos[langIndex][keyH] + " and " + items[1].Trim(separator));
+                                        if (dicos[langIndex][keyH] != items[IndexDATA].Trim(separator))
+                                            throw new Exception("error building dico : hashCode " + keyH + " matches 2 strings : "
+                                                                + dicos[langIndex][keyH] + " and " + items[IndexDATA].Trim(separator));
                                     }
                                 }
                                 else

@@ -20,6 +20,7 @@ namespace geo{
         /// </summary>
         public void Reset(GraphicsDevice device, float rayon) {
             this.device = device;
+            Dispose();
             decl = new VertexDeclaration(device, QuadVertex.Elements);
             float inc = 0.5f;
             // Shifts texture coordinates by half a pixel so texels line up with pixels.

@@ -1160,9 +1160,9 @@ namespace geo.Location
             // both points leaves the result unchanged, so the internal convention gives the same
             // distances as standard coordinates. Example: two points 1 degree apart on the equator
             // are about 69 miles apart.
-            double dist = 3963 * Math.Acos(
+            double dist = 3963 * Math.Acos(Math.Min(1.0d,
 				Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1)
-				);
+				));
             return dist;
         }
 

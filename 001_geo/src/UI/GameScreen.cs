@@ -417,9 +417,8 @@ namespace geo.UI
                     break;
 
                 case ScreenManager.ScreenState.TransitionOff:
-                    // Uses transitionOnTime for the fade-out as well, so TransitionOffTime has no
-                    // effect here.
-                    if (UpdateTransition(gameTime, transitionOnTime, 1))
+                    // The fade-out is timed with TransitionOffTime.
+                    if (UpdateTransition(gameTime, transitionOffTime, 1))
                         screenState = ScreenManager.ScreenState.TransitionOff; // still transitionning
                     else
                         screenState = ScreenManager.ScreenState.Hidden; // transition off ended.
@@ -604,12 +603,11 @@ namespace geo.UI
         {
             Rectangle rect = new Rectangle();
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            // The icon height is 5% of the viewport. The width uses the truncated integer aspect
-            // ratio of the button texture, so a ratio of 1.9 becomes 1 and the icon comes out
-            // square.
+            // The icon height is 5% of the viewport. The width keeps the aspect ratio of the
+            // button texture.
             int iconHeight = (int)(viewport.Height * 0.05f);
             float ratio = (float)ScreenManager.textures.buttonA.Width / (float)ScreenManager.textures.buttonA.Height;
-            int iconWidth = iconHeight * (int)ratio;
+            int iconWidth = (int)(iconHeight * ratio);
             rect.Height = iconHeight + (int)(2 * PadSmall.Y);
             // The layout is pad, icon, pad, "OK", pad, icon, pad, "BACK", pad, which is five small
             // pads in total.

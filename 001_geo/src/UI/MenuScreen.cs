@@ -213,7 +213,7 @@ namespace geo.UI
                     positionY = (int)(screenHeight * 0.18f);
                     break;
                 case OverlayTypeY.Center:
-                    positionY = (int)(screenHeight * 0.5f) - (int)(size.Y / 2.0f);
+                    positionY = (int)(screenHeight * 0.5f) - (int)(size.Y / 2.0f) - ((int)PadBig.Y) * pad;
                     break;
                 case OverlayTypeY.Down:
                     positionY = (int)(screenHeight * 0.85f);

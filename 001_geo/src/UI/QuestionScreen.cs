@@ -74,7 +74,7 @@ namespace geo.UI
 			prefixPopulation = locales.get(prefixPopulation);
 		}
 		
-		public override void HandleInput(geo.UI.Input.Action action)
+		public override void HandleInput(geo.Input.Action action)
 		{
 		}
 		

@@ -180,7 +180,8 @@ namespace geo.UI
       } else
         stringAccPts = "+ " + Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy);
       
-      stringAccPts = Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy) + " " + messagePts;
+      if(!perfectAccuracy)
+        stringAccPts = Utils.formatIntegerWithSpaces(ScreenManager.session.score.scoreAccuracy) + " " + messagePts;
       posAccuracyPts = new Vector2(posIconDistance.X + posIconDistance.Width + (int)pad.X + (int)(slidersWidth * 0.5f)
                                - (int) (font.MeasureString(stringAccPts).X / 2),
                               posIconDistance.Y + (int) (font.LineSpacing * 0.4f));
