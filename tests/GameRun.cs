@@ -69,14 +69,14 @@ namespace geo.Tests
         /// <summary>
         /// Starts the built game as a process of its own, as the README's start command does: a
         /// new runtime, so the first loads and saves take the time they take on a player's start.
-        /// gameDll is another copy of the built game to start.
+        /// gameDll is another copy of the built game to start; lang is the process's LANG.
         /// </summary>
-        public GameRun PlayProcess(string script, string gameDll = null)
+        public GameRun PlayProcess(string script, string gameDll = null, string lang = "en_US.UTF-8")
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + (gameDll ?? typeof(GeoGame).Assembly.Location) + "\"")
                 { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["HOME"] = Home;
-            start.Environment["LANG"] = "en_US.UTF-8";
+            start.Environment["LANG"] = lang;
             using (Process game = Process.Start(start))
             {
                 game.StandardInput.Write(script);

@@ -23,10 +23,11 @@ namespace geo.Tests
         [Fact]
         public void TheLanguageFollowsTheCulture()
         {
-            // The loading line of the first second shows the language chosen.
-            foreach (string[] c in new[] { new[] { "de-DE", "LÄDT " }, new[] { "ja-JP", "読み込み中 " }, new[] { "fr-CA", "CHARGEMENT " },
-                new[] { "es-MX", "CARGANDO " }, new[] { "it-IT", "LOADING " } })
-                Assert.Contains(c[1], new GameRun().Play("wait 60\n", c[0]).Output);
+            // The loading line of the first second shows the language chosen. Each start is a
+            // process of its own: a warm test process may finish loading before the first frame.
+            foreach (string[] c in new[] { new[] { "de_DE", "LÄDT " }, new[] { "ja_JP", "読み込み中 " }, new[] { "fr_CA", "CHARGEMENT " },
+                new[] { "es_MX", "CARGANDO " }, new[] { "it_IT", "LOADING " } })
+                Assert.Contains(c[1], new GameRun().PlayProcess("wait 60\n", null, c[0] + ".UTF-8").Output);
         }
     }
 }
