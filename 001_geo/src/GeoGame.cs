@@ -2119,16 +2119,16 @@ namespace geo
             {
                 matrixFlagUser = Matrix.CreateScale(computeFlagScaleWithZoomRatio(zoomRatioGlobal)) * matrixFlagUserStart * Matrix.CreateTranslation(vectorDropFlagUser * (1f - dropRedPinRatio));
             }
-            public void render(FlagUserOrCountry isFlagCountry, bool shouldApplyMatrix, Matrix matrixWorld, DirectionDeplacement directionMoveToCorrect, Matrix cameraViewMatrix, Matrix cameraProjectionMatrix)
+            public void render(FlagUserOrCountry whichFlag, bool shouldApplyMatrix, Matrix matrixWorld, DirectionDeplacement directionMoveToCorrect, Matrix cameraViewMatrix, Matrix cameraProjectionMatrix)
             {
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {
                     if (this.getCurrentTextureCountry().IsDisposed)
                     {
                         throw new System.Exception("flag texture is Disposed :(");
                     }
                 }
-                Matrix tmpMatrixFlagUser = (isFlagCountry == FlagUserOrCountry.User ? matrixFlagUser : matrixFlagCountry);
+                Matrix tmpMatrixFlagUser = (whichFlag == FlagUserOrCountry.User ? matrixFlagUser : matrixFlagCountry);
                 if (shouldApplyMatrix)
                 {
                     tmpMatrixFlagUser *= matrixWorld;
@@ -2136,7 +2136,7 @@ namespace geo
                 Matrix tmpFlagMatrix = Matrix.Identity;
 
                 Texture2D currentTexFlag = null;
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {//draw country
                     if ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East))
                     {
@@ -2158,7 +2158,7 @@ namespace geo
                         tmpFlagMatrix = tmpMatrixFlagUser;
                     }
                 }
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {
                     currentTexFlag = getCurrentTextureCountry();
                 }
@@ -2166,11 +2166,11 @@ namespace geo
                 {
                     currentTexFlag = userFlagTexture;
                 }
-                if (isFlagCountry == FlagUserOrCountry.User)
+                if (whichFlag == FlagUserOrCountry.User)
                 {
                     this.animationFlagUser.render(tmpFlagMatrix, currentTexFlag, cameraViewMatrix, cameraProjectionMatrix);
                 }
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {
                     this.animationFlagCountry.render(tmpFlagMatrix, currentTexFlag, cameraViewMatrix, cameraProjectionMatrix);
                 }
@@ -2194,8 +2194,8 @@ namespace geo
                             effect.DirectionalLight1.SpecularColor = Lighting.SpecularColor;
                             effect.DirectionalLight1.Direction = new Vector3(1, 0, 0);
                         }
-                        if (((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West) && (isFlagCountry == FlagUserOrCountry.Country)) ||
-                            ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East) && (isFlagCountry == FlagUserOrCountry.User)))
+                        if (((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West) && (whichFlag == FlagUserOrCountry.Country)) ||
+                            ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East) && (whichFlag == FlagUserOrCountry.User)))
                         {
                             effect.World = matrixFlagRotationForRight * tmpMatrixFlagUser;//orientation face xplus
                         }

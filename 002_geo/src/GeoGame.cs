@@ -194,7 +194,7 @@ namespace geo
 
             UI.InitializePost(WIDTH, HEIGHT);
             // -1 is the "no list to show" marker tested in Update.
-            state.highScoreListToShow = (UserData.HighScores.HSList.ID)(-1);
+            state.highScoreListToShow = (UserData.HighScores.HSList.ID)(Utils.Undefined.syst);
 
             record = new Utils.Record(base.GraphicsDevice, GameName, WIDTH, HEIGHT);
         }
@@ -352,7 +352,7 @@ namespace geo
                         break;
                     // -1 means no high-score list is waiting to be shown, so the storage device
                     // and save data flow runs. Otherwise the main menu opens on that list.
-                    if (state.highScoreListToShow == (UserData.HighScores.HSList.ID)(-1))
+                    if (state.highScoreListToShow == (UserData.HighScores.HSList.ID)(Utils.Undefined.syst))
                         switch (loadSaveManager.state)
                         {
                             case Utils.LoadSave.State.DeviceRequested:
@@ -769,23 +769,23 @@ menu.keyboardScreen.Value);
             // matrixWorld without the mirror.
             Matrix transformTemp = matrixWorld * Matrix.CreateScale(-1);
 
-            // Borders are drawn while they are still loading, hidden on the splash and between
+            // Borders are hidden while they are still loading, allowed on the splash and between
             // sessions, and otherwise follow the level's border setting. The value is passed to
             // planets.render as AreBordersForbidden.
-            bool drawBorders;
+            bool areBordersForbidden;
             if (!state.statusContentLoad.availableBorders)
-                drawBorders = true;
+                areBordersForbidden = true;
             else if ((state.current == State.StateType.BETWEEN_SESSIONS) || (state.current == State.StateType.SPLASH_SCREEN))
-                drawBorders = false;
+                areBordersForbidden = false;
             else
-                drawBorders = launchInfo.AreBordersForbidden;
+                areBordersForbidden = launchInfo.AreBordersForbidden;
 
             // Render our models.
             planets.render(
                 transformTemp, 
                 draw.cameraViewMatrix, 
                 draw.cameraProjectionMatrix,
-                drawBorders,
+                areBordersForbidden,
                 locData.currentListID());
 
             if (!state.statusContentLoad.availableAll)
@@ -879,7 +879,6 @@ menu.keyboardScreen.Value);
         /// </summary>
         private void changeState(State.StateType newState, GameTime gameTime)
         {
-            State.StateType oldState = state.current;
             state.current = newState;
 
             switch (newState)
@@ -1021,7 +1020,7 @@ menu.keyboardScreen.Value);
                         state.HighScoreInTheseSessionsRemember(false, session.currentListID, session.score.totalScoreSession, session.score.averageAccuracy, session.score.averageSpeed);
                     // The challenge score is remembered only once the run is over. The list id
                     // passed is ignored for challenge lookups.
-                    if (launchInfo.isChallenge && session.score.Gameover && userData.highScores.getRank(true, (geo.Location.LocationData.ListID)( -1), session.score.totalScoreChallenge) <= UserData.HighScores.HSList.nbScore)
+                    if (launchInfo.isChallenge && session.score.Gameover && userData.highScores.getRank(true, (geo.Location.LocationData.ListID)(Utils.Undefined.syst), session.score.totalScoreChallenge) <= UserData.HighScores.HSList.nbScore)
                         state.HighScoreInTheseSessionsRemember(true, session.currentListID, session.score.totalScoreChallenge, session.score.averageAccuracyChallenge, session.score.averageSpeedChallenge);
                     menu.endSessionScreen.Set(launchInfo.isChallenge ? locales.get("LEVEL") + " " + challengeMode.currentStepNumber : locData.CurrentListName(locales), session.score, launchInfo, session.currentListID, userData.highScores);
                     break;
@@ -1176,7 +1175,7 @@ menu.keyboardScreen.Value);
             public void ChangeLanguage()
             {
                 Localization.LangID userPrefferedLang = game.userData.settings.lang;
-                if (userPrefferedLang == (Localization.LangID)( -1))
+                if (userPrefferedLang == (Localization.LangID)(Utils.Undefined.syst))
                     throw new Exception("lang id == -1");
                 if (userPrefferedLang == Localization.LangID.Japanese)
                     game.menu.SetFontJapanese();
@@ -1290,7 +1289,7 @@ menu.keyboardScreen.Value);
                     case UserData.HighScores.HSList.ID.Capitals:
                         return LocationData.ListID.CAPITALS;
                     case UserData.HighScores.HSList.ID.Challenge:
-                        return (LocationData.ListID)(-1);
+                        return (LocationData.ListID)(Utils.Undefined.syst);
                     case UserData.HighScores.HSList.ID.BigCities:
                         return LocationData.ListID.BIG_CITIES;
                     case UserData.HighScores.HSList.ID.Europe:
@@ -1488,7 +1487,7 @@ menu.keyboardScreen.Value);
             /// </summary>
             public void NewSessions(GameTime gameTime, LaunchInfo launchInfo)
             {
-                game.state.highScoreListToShow = (UserData.HighScores.HSList.ID)(-1);
+                game.state.highScoreListToShow = (UserData.HighScores.HSList.ID)(Utils.Undefined.syst);
                 if (game.state.isPaused)
                     SwitchPause();
                 else if (game.menu.GlobalMenuSwitch)
@@ -1498,8 +1497,7 @@ menu.keyboardScreen.Value);
 
                 if (!game.launchInfo.isChallenge)
                 {
-                    int list = (int)launchInfo.listID;
-                    game.locData.switchList(list);
+                    game.locData.switchList((int)launchInfo.listID);
                     game.session.reset(game.locData.CurrentClamp, -1, launchInfo.listID, -1);
                     game.menu.scoreScreen.Initialize(launchInfo.listID, false);
                     game.changeState(State.StateType.CHOOSING, gameTime);
@@ -2187,8 +2185,6 @@ menu.keyboardScreen.Value);
             public DrawPerso(GeoGame game)
             {
                 device = new GraphicsDeviceManager(game);
-                float w = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
-                float h = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
                 float screenAspectRatio = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.AspectRatio;
 
                 lighting = new Lighting();
@@ -2591,7 +2587,7 @@ menu.keyboardScreen.Value);
 
                 rectBackground = new Rectangle(0, 0, WIDTH, HEIGHT);
         
-                int myNameHeight = (int)(HEIGHT * 2 / 3);
+                int myNameHeight = HEIGHT * 2 / 3;
                 int myNameWidth = Utils.Textures.WidthFromHeightAndRatio(texMyName, myNameHeight);
         
                 rectMyName = new Rectangle(
@@ -3039,17 +3035,14 @@ menu.keyboardScreen.Value);
             /// </summary>
             public void loadCountryFlagTexture(string path, int flagIndex)
             {
-                int indexWith256 = flagIndex;
-                if (textureCurrentIndex == indexWith256)
+                if (textureCurrentIndex == flagIndex)
                     return;
                 if (textureCurrentIndex != -1)
                     disposeCountryFlagTexture();
 
-                textureCurrentIndex = indexWith256;
+                textureCurrentIndex = flagIndex;
         
-                bool isNull = countryTextureList[textureCurrentIndex] == null;
-        
-                if (isNull)
+                if (countryTextureList[textureCurrentIndex] == null)
                     countryTextureList[textureCurrentIndex] = new TextureWithLoader(game, path);
                 else
                     countryTextureList[textureCurrentIndex].reload(path);
@@ -3123,8 +3116,8 @@ menu.keyboardScreen.Value);
                 matrixFlagCountryLoc *= Matrix.CreateTranslation(0.2f, 0, 0);
                 matrixFlagCountryStart = matrixFlagCountryLoc * flagScaleOn2ndDimMatrix;
 
-                float overalladdition = (camPosMax - game.state.moveFromChosenToCorrectLoc_finalPosX) / camPosRange;
-                float offsetInit = MathHelper.Lerp(0.35f, 1.2f, 1.0f - overalladdition);
+                float finalZoomRatio = (camPosMax - game.state.moveFromChosenToCorrectLoc_finalPosX) / camPosRange;
+                float offsetInit = MathHelper.Lerp(0.35f, 1.2f, 1.0f - finalZoomRatio);
 
                 Vector3 vectorDropFlagCountry = vectorDropFlagLeft * offsetInit;
                 if (directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West)
@@ -3157,52 +3150,52 @@ menu.keyboardScreen.Value);
                 Country
             }
 
-            public void render(FlagUserOrCountry isFlagCountry, bool shouldApplyMatrix, Matrix matrixWorld,
+            public void render(FlagUserOrCountry whichFlag, bool shouldApplyMatrix, Matrix matrixWorld,
                 DirectionDeplacement directionMoveToCorrect,
                 Matrix cameraViewMatrix, Matrix cameraProjectionMatrix, Texture2D userFlagOverride)
             {
                 Texture2D countryTex = null;
         
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {
                     countryTex = getCurrentTextureCountry();
                     if (countryTex.IsDisposed)
                         throw new Exception("flag texture is Disposed :(");
                 }
-                Matrix worldTex =
-                    (isFlagCountry == FlagUserOrCountry.User) ? matrixFlagUser 
+                Matrix matrixFlag =
+                    (whichFlag == FlagUserOrCountry.User) ? matrixFlagUser 
                     : matrixFlagCountry;
           
                 if (shouldApplyMatrix)
-                    worldTex *= matrixWorld;
+                    matrixFlag *= matrixWorld;
 
                 Matrix matrixOtherSide = Matrix.Identity;
                 Texture2D texture = null;
           
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                 {
                     if (directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East)
-                        matrixOtherSide = matrixFlagOtherSide * worldTex;
+                        matrixOtherSide = matrixFlagOtherSide * matrixFlag;
                     else
-                        matrixOtherSide = worldTex;
+                        matrixOtherSide = matrixFlag;
                 }
                 else
                 {
                     if (directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West)
-                        matrixOtherSide = matrixFlagOtherSide * worldTex;
+                        matrixOtherSide = matrixFlagOtherSide * matrixFlag;
                     else
-                        matrixOtherSide = worldTex;
+                        matrixOtherSide = matrixFlag;
                 }
 
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                     texture = getCurrentTextureCountry();
                 else
                     texture = (userFlagOverride != null) ? userFlagOverride : userFlagTexture;
 
 
-                if (isFlagCountry == FlagUserOrCountry.User)
+                if (whichFlag == FlagUserOrCountry.User)
                     animationFlagUser.render(matrixOtherSide, texture, cameraViewMatrix, cameraProjectionMatrix);
-                if (isFlagCountry == FlagUserOrCountry.Country)
+                if (whichFlag == FlagUserOrCountry.Country)
                     animationFlagCountry.render(matrixOtherSide, texture, cameraViewMatrix, cameraProjectionMatrix);
 
                 Vector3 lighting = Lighting.DiffuseColor;
@@ -3224,12 +3217,12 @@ menu.keyboardScreen.Value);
                         // The flag model is turned 90 degrees when it hangs on the right, so it
                         // faces away from the direction of travel.
                         if ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West
-                            && isFlagCountry == FlagUserOrCountry.Country) ||
+                            && whichFlag == FlagUserOrCountry.Country) ||
                             (directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East
-                            && isFlagCountry == FlagUserOrCountry.User))
-                            effect.World = matrixFlagRotationForRight * worldTex;
+                            && whichFlag == FlagUserOrCountry.User))
+                            effect.World = matrixFlagRotationForRight * matrixFlag;
                         else
-                            effect.World = worldTex;
+                            effect.World = matrixFlag;
 
                         effect.View = cameraViewMatrix;
                         effect.Projection = cameraProjectionMatrix;
@@ -3466,7 +3459,7 @@ menu.keyboardScreen.Value);
                 public bool skipAnim;
                 public bool optionsFlagAnimActif;
                 private int bordersColorIndex;
-                public Localization.LangID lang = (Localization.LangID)(-1);
+                public Localization.LangID lang = (Localization.LangID)(Utils.Undefined.syst);
 
                 public enum ID
                 {
@@ -4208,14 +4201,14 @@ menu.keyboardScreen.Value);
                     // skin fades out over the second half, so the globe is never see-through.
                     // Example: at a ratio of 0.75 the new skin is fully shown and the old one is
                     // halfway out.
-                    float bgRatio = MathHelper.Clamp(transitionRatio * 2.0f, 0, 1);
-                    float fgRatio;
+                    float currentRatio = MathHelper.Clamp(transitionRatio * 2.0f, 0, 1);
+                    float previousRatio;
                     if (transitionRatio > 0.5f)
-                        fgRatio = (transitionRatio - 0.5f)*2;
+                        previousRatio = (transitionRatio - 0.5f)*2;
                     else
-                        fgRatio = 0;
-                    models[previous].Alpha = MathHelper.SmoothStep(1.0f, 0.0f, fgRatio);
-                    models[current].Alpha = MathHelper.SmoothStep(0.0f, 1.0f, bgRatio);
+                        previousRatio = 0;
+                    models[previous].Alpha = MathHelper.SmoothStep(1.0f, 0.0f, previousRatio);
+                    models[current].Alpha = MathHelper.SmoothStep(0.0f, 1.0f, currentRatio);
                     DrawPerso.DrawModel(models[previous], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, lighting.Direction);
                     DrawPerso.DrawModel(models[current], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, lighting.Direction);
                 }
@@ -4377,7 +4370,7 @@ menu.keyboardScreen.Value);
                 i++;
 
                 // Once the night skin is loaded, the intro swaps skins every 900 frames.
-                if (callBacks.statusContentLoad.availableNight && (int)i % 900 == 0)
+                if (callBacks.statusContentLoad.availableNight && i % 900 == 0)
                 {
                     callBacks.debugSwitchSkin();
                 }
@@ -4455,7 +4448,7 @@ menu.keyboardScreen.Value);
                 currentStepNumber++;
                 ScoreMin += ScoreMinIncrement;
                 Planets.SkinID previousSkinID = SkinID;
-                SkinID = (Planets.SkinID)(SkinID + 1);
+                SkinID = SkinID + 1;
                 if (! Enum.IsDefined(typeof(Planets.SkinID), SkinID))
                     SkinID = Planets.SkinID.Day;
 
@@ -4582,8 +4575,8 @@ menu.keyboardScreen.Value);
                     nbItems++;
 
                 finisedStates = new bool[nbItems];
-                for (int i2 = 0; i2 < nbItems; i2++)
-                    finisedStates[i2] = true;
+                for (int j = 0; j < nbItems; j++)
+                    finisedStates[j] = true;
             }
 
             private void KillAll()
@@ -4934,7 +4927,7 @@ menu.keyboardScreen.Value);
                 public HighScoreInTheseSessions(int score, double averageAccuracyMiles, float averageSpeedMilliSec)
                 {
                     this.isChallenge = true;
-                    this.notChallengeListID = (LocationData.ListID)( -1);
+                    this.notChallengeListID = (LocationData.ListID)(Utils.Undefined.syst);
                     this.score = score;
                     this.averageAccuracyMiles = averageAccuracyMiles;
                     this.averageSpeedMilliSec = averageSpeedMilliSec;
