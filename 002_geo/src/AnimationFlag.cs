@@ -12,7 +12,7 @@ namespace geo
     /// </summary>
     class AnimationFlag
     {
-        private static Microsoft.Xna.Framework.Vector3 center = new Vector3(0.25f, -0.75f, 1);
+        private static Microsoft.Xna.Framework.Vector3 center = new Vector3(posX, -0.75f, 1);
 
         // These flat numbers must be latched to the same 3d rendering large numbers used to define the Globe.
         private static Matrix rotationForMyFormat = Matrix.CreateRotationY(MathHelper.Pi);
@@ -21,10 +21,10 @@ namespace geo
         /// 0→1 down one edge, 3 on the opposite edge; band building relies on that order.
         /// </summary>
         private static Vector3[] verticesAsInBlender = new Vector3[] {
-            new Vector3(0.25f, center.Y +0.5f, center.Z +0.5f),
-            new Vector3(0.25f, center.Y -0.5f, center.Z +0.5f),
-            new Vector3(0.25f, center.Y -0.5f, center.Z -0.5f),
-            new Vector3(0.25f, center.Y +0.5f, center.Z -0.5f),
+            new Vector3(posX, center.Y +halfSizeOfSide, center.Z +halfSizeOfSide),
+            new Vector3(posX, center.Y -halfSizeOfSide, center.Z +halfSizeOfSide),
+            new Vector3(posX, center.Y -halfSizeOfSide, center.Z -halfSizeOfSide),
+            new Vector3(posX, center.Y +halfSizeOfSide, center.Z -halfSizeOfSide),
         };
         /// <summary>
         /// Rotated by Pi around Y, so X and Z change sign: X = 0.25 becomes -0.25.
@@ -37,10 +37,10 @@ namespace geo
         /// image.
         /// </summary>
         private static Vector2[] uvTex = new Vector2[] {
-            new Vector2(1 - 0.0025f, 0 + 0.0025f),
-            new Vector2(0 + 0.0025f, 0 + 0.0025f),
-            new Vector2(0 + 0.0025f, 1 - 0.0025f),
-            new Vector2(1 - 0.0025f, 1 - 0.0025f),
+            new Vector2(1 - uvOffsetFromMax, 0 + uvOffsetFromMax),
+            new Vector2(0 + uvOffsetFromMax, 0 + uvOffsetFromMax),
+            new Vector2(0 + uvOffsetFromMax, 1 - uvOffsetFromMax),
+            new Vector2(1 - uvOffsetFromMax, 1 - uvOffsetFromMax),
         };
 
         /// <summary>
@@ -65,16 +65,11 @@ namespace geo
         private const float posX = 0.25f;
         private const float uvOffsetFromMax = 0.0025f;
         private const int nbTriangles = nbBandes * 2;
-        /// <summary>
-        /// The literal 31 in buildVertexPositionTexture and the index count in buildIndexArray both
-        /// depend on this value staying 32.
-        /// </summary>
         private const int nbVertex = (nbBandes + 1) * 2;//32
         private const int nbVertexDividedByTwo = nbVertex / 2;
         private const float flagOndulationMax = 0.08f;
         /// <summary>
-        /// Frames per wave cycle, and by coincidence also the index count 90; changing either
-        /// breaks buildIndexArray.
+        /// Frames per wave cycle.
         /// </summary>
         private const int pulseNbFrames = 90;
         /// <summary>
@@ -162,7 +157,7 @@ namespace geo
                 if (i == nbBandes - 1)
                 {//at the end dont't forget to add the 2 last corners...
                     vertexPosNormTex[nbTriangles] = new VertexPositionNormalTexture(corner2, meshNormal, uv2);
-                    vertexPosNormTex[31] = new VertexPositionNormalTexture(corner4, meshNormal, uv4);
+                    vertexPosNormTex[nbTriangles + 1] = new VertexPositionNormalTexture(corner4, meshNormal, uv4);
                 }
                 corner += yHeightFlag;
                 corner2 += yHeightFlag;
@@ -183,8 +178,8 @@ namespace geo
         /// </summary>
         private static int[] buildIndexArray()
         {   
-            // Length 90 comes from pulseNbFrames, which here equals nbTriangles * 3.
-            int[] indexArr = new int[pulseNbFrames];
+            // Three indices per triangle.
+            int[] indexArr = new int[nbTriangles * 3];
             for (int i = 0; i < nbBandes; i++)
             {
                 int indexN = i * 6;
@@ -266,9 +261,9 @@ namespace geo
         private VertexPositionNormalTexture[] UpdateNoAnim(bool isFlagFixedOnTheRight)
         {
             // Zero time is enough here, because UpdateAnim does not read gameTime.
-            TimeSpan itsTime = new TimeSpan();
-            GameTime nixTime = new GameTime(itsTime, itsTime, itsTime, itsTime);
-            return UpdateAnim(0, nixTime, isFlagFixedOnTheRight);
+            TimeSpan zeroTime = new TimeSpan();
+            GameTime zeroGameTime = new GameTime(zeroTime, zeroTime, zeroTime, zeroTime);
+            return UpdateAnim(0, zeroGameTime, isFlagFixedOnTheRight);
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace geo
         {
             this.game = game;
             padIndexFound = false;
-            playerIndex = (PlayerIndex)(-1);
+            playerIndex = (PlayerIndex)(Utils.Undefined.syst);
         }
 
         public void InitializePost()
@@ -85,16 +85,16 @@ namespace geo
         }
 
 
-        public GamePadState padGetState(PlayerIndex playerIndex, bool checkForDisco)
+        public GamePadState padGetState(PlayerIndex playerIndex, bool checkForDisconnection)
         {
-            GamePadState padState;
+            GamePadState gpState;
             // IndependentAxes dead zone clamps each stick axis on its own, so small drift on
             // either axis reads as zero.
-            padState = GamePad.GetState(playerIndex, GamePadDeadZone.IndependentAxes);
+            gpState = GamePad.GetState(playerIndex, GamePadDeadZone.IndependentAxes);
             // Only the polled player pad updates the connection flag. Scanning during pad search
             // passes false, so pads that are not connected do not raise it.
-            if (checkForDisco) game.state.GamePadConnected = padState.IsConnected; //check for controller disconnection
-            return padState;
+            if (checkForDisconnection) game.state.GamePadConnected = gpState.IsConnected; //check for controller disconnection
+            return gpState;
         }
         private bool isPressed(Buttons b)
         {
@@ -275,7 +275,7 @@ namespace geo
         private void findPadIndex(GameTime gameTime)
         {
             bool pressed = false;
-            for (PlayerIndex i = (PlayerIndex)0; i <= (PlayerIndex)3; i++)
+            for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
             {
                 // This reuses the shared padState and padPreviousState fields as scratch, so after
                 // the loop they hold whichever pad was polled last, not the chosen one.
@@ -318,7 +318,7 @@ namespace geo
             }
             // Cannot be reached normally, since padIndexFound is only set together with a real
             // index 0 to 3 in findPadIndex.
-            if (playerIndex == (PlayerIndex)(-1))
+            if (playerIndex == (PlayerIndex)(Utils.Undefined.syst))
                 throw new Exception("player Index == -1");
 
             //control on flags, must have call back, no exit from a proposition to quit
@@ -474,7 +474,7 @@ namespace geo
                                 foreach (Action a in VirtualKeyboardActions)
                                 {
                                     //events
-                                    if (isActionFiredOrFiring(a, false, false, 3))  //spot: added numbs of slower repeat
+                                    if (isActionFiredOrFiring(a, false, false, 3))
                                         //final repeatable actions are decided in the virtual keyboard handle action
                                     {
                                         game.menu.keyboardScreen.HandleInput(a);
@@ -537,8 +537,8 @@ namespace geo
                         // zero length.
                         if (stick == Vector2.Zero) return cmenuaction;
                         float x1 = stick.X, y1 = stick.Y, l1=stick.Length();
-                        Vector2 x = Vector2.Normalize(stick);
-                        x1 = x.X; y1 = x.Y;
+                        Vector2 direction = Vector2.Normalize(stick);
+                        x1 = direction.X; y1 = direction.Y;
                         if (l1 > 0.33f)
                         {
                             // Acos of the normalised X gives 0 to 180 degrees, so left and right

@@ -150,12 +150,12 @@ namespace geo
 				// Doubled quotes are deleted before splitting, so an escaped quote inside a field
 				// is dropped from the text. An empty quoted field also vanishes, which changes the
 				// part count below.
-				string lecteurLinie = oneLine.Replace("\"\"", "");
+				string lineWithoutDoubledQuotes = oneLine.Replace("\"\"", "");
 
 				// A well-formed line such as "KEY","Some text" splits on the quote character into
 				// 5 parts: "", KEY, ",", Some text, "". The key is part 1 and the text is part 3.
 				// Commas inside the quoted text are kept because only quotes split.
-				string[] dataSeparated = lecteurLinie.Split(Localization.separator);
+				string[] dataSeparated = lineWithoutDoubledQuotes.Split(Localization.separator);
 				// Any line that does not give exactly 5 parts aborts the whole load, including a
 				// blank line, since splitting an empty string yields 1 part. A stray quote or a
 				// third column also aborts it.

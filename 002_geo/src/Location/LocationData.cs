@@ -129,8 +129,8 @@ namespace geo.Location
             string filename_wo_ext = "";
             string icon = "";
             bool loadFromFile = false;
-            bool continenteReprise = true;
-            bool inside360Range = false;
+            bool isInsideLongitudeRange = true;
+            bool isClamped = false;
             LocationData.LocationAnglesDeg defaultStartPos;
             float ratioHauteurCamera = 1.0f;
             int loadFileItemsPerLine = 0;
@@ -141,7 +141,7 @@ namespace geo.Location
                     filename_wo_ext = "DataUN";
                     loadFromFile = true;
                     icon = "WORLD_BIG_CITIES";
-                    inside360Range = false;
+                    isClamped = false;
                     defaultStartPos = new LocationData.LocationAnglesDeg(00, 00);
                     loadFileItemsPerLine = 7;
                     break;
@@ -150,7 +150,7 @@ namespace geo.Location
                     filename_wo_ext = "Capitals";
                     loadFromFile = true;
                     icon = "CAPITALS";
-                    inside360Range = false;
+                    isClamped = false;
                     defaultStartPos = new LocationData.LocationAnglesDeg(00, 00);
                     loadFileItemsPerLine = 7;
                     break;
@@ -159,8 +159,8 @@ namespace geo.Location
                     filename_wo_ext = "USA";
                     loadFromFile = true;
                     icon = "USA";
-                    inside360Range = true;
-                    continenteReprise = true;
+                    isClamped = true;
+                    isInsideLongitudeRange = true;
                     defaultStartPos = new LocationData.LocationAnglesDeg(-40, 100.0f);
                     // A smaller ratio gives a lower camera height for this list's clamped view.
                     ratioHauteurCamera = 0.25F;
@@ -171,8 +171,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "AFRICA";
-                    inside360Range = true;
-                    continenteReprise = true;
+                    isClamped = true;
+                    isInsideLongitudeRange = true;
                     defaultStartPos = new LocationData.LocationAnglesDeg(-15, -15);
                     ratioHauteurCamera = 0.5F;
                     loadFileItemsPerLine = 7;
@@ -182,8 +182,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "ASIA";
-                    inside360Range = true;
-                    continenteReprise = false;
+                    isClamped = true;
+                    isInsideLongitudeRange = false;
                     defaultStartPos = new LocationData.LocationAnglesDeg(-30, -90);
                     ratioHauteurCamera = 0.6F;
                     loadFileItemsPerLine = 7;
@@ -193,8 +193,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "EUROPE";
-                    inside360Range = true;
-                    continenteReprise = true;
+                    isClamped = true;
+                    isInsideLongitudeRange = true;
                     defaultStartPos = new LocationData.LocationAnglesDeg(-45f, -10);
                     ratioHauteurCamera = 0.15F;
                     loadFileItemsPerLine = 7;
@@ -204,8 +204,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "NORTH_AMERICA";
-                    inside360Range = true;
-                    continenteReprise = false;
+                    isClamped = true;
+                    isInsideLongitudeRange = false;
                     defaultStartPos = new LocationData.LocationAnglesDeg(-40, 80);
                     ratioHauteurCamera = 0.35F;
                     loadFileItemsPerLine = 7;
@@ -215,8 +215,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "SOUTH_AMERICA";
-                    inside360Range = true;
-                    continenteReprise = true;
+                    isClamped = true;
+                    isInsideLongitudeRange = true;
                     defaultStartPos = new LocationData.LocationAnglesDeg(5f, 60);
                     ratioHauteurCamera = 0.35F;
                     loadFileItemsPerLine = 7;
@@ -226,8 +226,8 @@ namespace geo.Location
                     filename_wo_ext = "";
                     loadFromFile = false;
                     icon = "OCEANIA";
-                    inside360Range = true;
-                    continenteReprise = false;
+                    isClamped = true;
+                    isInsideLongitudeRange = false;
                     defaultStartPos = new LocationData.LocationAnglesDeg(20f, -135);
                     ratioHauteurCamera = 0.35F;
                     loadFileItemsPerLine = 7;
@@ -237,8 +237,8 @@ namespace geo.Location
                     filename_wo_ext = "Unesco";
                     loadFromFile = true;
                     icon = "WORLD_HERITAGE";
-                    inside360Range = false;
-                    continenteReprise = true;
+                    isClamped = false;
+                    isInsideLongitudeRange = true;
                     defaultStartPos = new LocationData.LocationAnglesDeg(00, 00);
                     ratioHauteurCamera = 1.0f;
                     loadFileItemsPerLine = 8;
@@ -246,9 +246,7 @@ namespace geo.Location
                 default:
                     throw new Exception("initialiseLocationList(" + id + ") : NOT IMPLEMENTED");
             }
-            // The arguments go in by position, so inside360Range becomes ClampInfo.isClamped and
-            // continenteReprise becomes isInsideLongitudeRange.
-            return new LocationList(name_strID, filename_wo_ext, loadFromFile, icon, inside360Range, continenteReprise, loadFileItemsPerLine, defaultStartPos, ratioHauteurCamera);
+            return new LocationList(name_strID, filename_wo_ext, loadFromFile, icon, isClamped, isInsideLongitudeRange, loadFileItemsPerLine, defaultStartPos, ratioHauteurCamera);
         }
         /// <summary>
         /// Only blocks indices above nbLists. The value is cast to ListID unchecked.
@@ -506,12 +504,12 @@ namespace geo.Location
         private bool isUnescoDoublon(Location l)
         {
             bool doublon = false;
-            LocationData.LocationAnglesDeg b1 = convertLatLongToAnglesDeg(l);
+            LocationData.LocationAnglesDeg newLocAngles = convertLatLongToAnglesDeg(l);
             int i = 0;
             double distance = 0.0;
             while (doublon == false && i < lists[(int)ListID.UNESCO].list.Count)
             {
-                distance = estimateDistanceValueMiles(b1, convertLatLongToAnglesDeg(lists[(int)ListID.UNESCO].list[i]));
+                distance = estimateDistanceValueMiles(newLocAngles, convertLatLongToAnglesDeg(lists[(int)ListID.UNESCO].list[i]));
                 doublon = (distance < 40.0);
                 i++;
             }
@@ -763,9 +761,9 @@ namespace geo.Location
             // Includes the extra slot that findTextureCountryIndex gives to PALESTINE.
             return lists[(int)ListID.CAPITALS].list.Count() + 1;
         }
-        public static LocationData.LocationAnglesDeg convertLatLongToAnglesDeg(LocationLatLong locAnglesDeg)
+        public static LocationData.LocationAnglesDeg convertLatLongToAnglesDeg(LocationLatLong loc)
         {
-            return new LocationAnglesDeg(convertLatitudeToAnglesDeg(locAnglesDeg), convertLongitudeToAnglesDeg(locAnglesDeg));
+            return new LocationAnglesDeg(convertLatitudeToAnglesDeg(loc), convertLongitudeToAnglesDeg(loc));
         }
         /// <summary>
         /// Sign rule: S gives a positive angle and every other value gives a negative one. Example:
@@ -843,8 +841,7 @@ namespace geo.Location
             double long2 = MathHelper.ToRadians(a2.angleLong);
             // Spherical law of cosines with an earth radius of 3963 miles. Example: two points 1
             // degree apart on the equator give 3963 * 0.01745, about 69 miles.
-            double distance = 3963 * Math.Acos(Math.Min(1.0d, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1)));
-            return distance;
+            return 3963 * Math.Acos(Math.Min(1.0d, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1)));
         }
         public static string calculateDistanceString(double distanceMiles)
         {
@@ -852,8 +849,7 @@ namespace geo.Location
         }
         public static bool isL1OnTheRightOfL2(LocationData.LocationLatLong l1, LocationData.LocationLatLong l2)
         {
-            bool result = false;
-            return result;
+            return false;
         }
         public List<LocationData.Location> debugGetList()
         {
