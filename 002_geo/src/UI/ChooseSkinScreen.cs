@@ -14,7 +14,7 @@ namespace geo.UI
         /// <summary>
         /// -1 matches no SkinID, so it reads as "nothing chosen yet" until an entry is activated.
         /// </summary>
-        private SkinID value = (SkinID)(-1); // undefined yet
+        private SkinID value = (SkinID)(Utils.Undefined.syst); // undefined yet
 
         public SkinID Value
         {
@@ -32,13 +32,13 @@ namespace geo.UI
             // Each entry shows an image as its value beside its label.
             isMenuEntryWithValue = true;
 
-            MenuEntryValue<EntryImage> menudaytEntry = new MenuEntryValue<EntryImage>(new EntryImage(texDay, imageRatio), messageDay);
-            MenuEntryValue<EntryImage> choicenightEntry = new MenuEntryValue<EntryImage>(new EntryImage(texNight, imageRatio), messageNight);
+            MenuEntryValue<EntryImage> dayEntry = new MenuEntryValue<EntryImage>(new EntryImage(texDay, imageRatio), messageDay);
+            MenuEntryValue<EntryImage> nightEntry = new MenuEntryValue<EntryImage>(new EntryImage(texNight, imageRatio), messageNight);
 
-            menudaytEntry.Activated += dayActivated;
-            choicenightEntry.Activated += nightActivated;
-            MenuEntries.Add(menudaytEntry);
-            MenuEntries.Add(choicenightEntry);
+            dayEntry.Activated += dayActivated;
+            nightEntry.Activated += nightActivated;
+            MenuEntries.Add(dayEntry);
+            MenuEntries.Add(nightEntry);
             overlayTypeX = OverlayTypeX.Center;
             overlayTypeY = OverlayTypeY.Top;
         }

@@ -86,7 +86,7 @@ namespace geo.UI
             overlay.Initialize(new Rectangle(x, y, maxWidthMessage, maxHeightMessage), this);
             UpdateOverlayTitle();
 
-            y = (int)overlay.rect.Y;
+            y = overlay.rect.Y;
             messagePart1Pos.X = x + PadBig.X;
             messagePart1Pos.Y = y + PadBig.Y;
 

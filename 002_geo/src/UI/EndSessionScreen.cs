@@ -101,7 +101,7 @@ namespace geo.UI
             // in every other case the challenge rank line stays hidden.
             if (isChallenge && finalScore.Gameover)
             {
-                highScoreRankChallenge = highScores.getRank(true, (LocationData.ListID)(-1), finalScore.totalScoreChallenge);
+                highScoreRankChallenge = highScores.getRank(true, (LocationData.ListID)(Utils.Undefined.syst), finalScore.totalScoreChallenge);
                 if (highScoreRankChallenge <= GeoGame.UserData.HighScores.HSList.nbScore)
                 {
                     stringNewHighScoreChallengePrefix = messageChallenge + " " + messageHighScore;
@@ -135,10 +135,10 @@ namespace geo.UI
             messageTitleSpeed = speedWithUnits;
 
             // values aligment
-            Vector2 s = strDraw.MeasureString(messageColumnNames, strDrawNumbers.LineSpacing);
+            Vector2 sizeColumnNames = strDraw.MeasureString(messageColumnNames, strDrawNumbers.LineSpacing);
             // Measured before the challenge total label is appended, so the value column is placed
             // from the width of the labels above only.
-            int offsetColumnX = (int)s.X;
+            int offsetColumnX = (int)sizeColumnNames.X;
             if (launchInfo.isChallenge)
             {
                 messageColumnNames = messageColumnNames
@@ -183,16 +183,16 @@ namespace geo.UI
                 + messagePointsTime + geo.Utils.newLine;
 
             Rectangle r = Rectangle.Empty;
-            s.X = Math.Max(s.X, messageTitleAccuracy.ScreenEstate.X);
+            sizeColumnNames.X = Math.Max(sizeColumnNames.X, messageTitleAccuracy.ScreenEstate.X);
             // One extra line for the accuracy title that sits above the label column.
-            s.Y += strDrawNumbers.LineSpacing;
-            Vector2 ss = strDrawNumbers.MeasureString(stringFull);
+            sizeColumnNames.Y += strDrawNumbers.LineSpacing;
+            Vector2 sizeValues = strDrawNumbers.MeasureString(stringFull);
             // Width is outer padding plus the widest of: labels + padding + values, the accuracy
             // title, or the speed title. For example, labels 200, values 150 and padding 20 give
             // 20 + 370 + 20 = 410.
-            r.Width = (int)(PadBig.X + Math.Max(Math.Max(s.X + PadBig.X + ss.X, messageTitleAccuracy.ScreenEstate.X), strDraw.MeasureString(messageTitleSpeed).X) + PadBig.X);
+            r.Width = (int)(PadBig.X + Math.Max(Math.Max(sizeColumnNames.X + PadBig.X + sizeValues.X, messageTitleAccuracy.ScreenEstate.X), strDraw.MeasureString(messageTitleSpeed).X) + PadBig.X);
             // Three vertical paddings plus whichever column is taller.
-            r.Height = (int)(3 * PadBig.Y + Math.Max(s.Y, ss.Y));
+            r.Height = (int)(3 * PadBig.Y + Math.Max(sizeColumnNames.Y, sizeValues.Y));
             if (isChallenge)
                 r.Height += 2 * strDrawNumbers.LineSpacing;
             r.X = (ScreenManager.GraphicsDevice.Viewport.Width / 2) - r.Width / 2;
@@ -232,27 +232,27 @@ namespace geo.UI
                     geo.Utils.formatIntegerWithSpaces(launchInfo.PointsNeeded) + " ",
                     messagePoints, strDrawNumbers, strDraw);
                 overlayGameOver = new GameScreen.Overlay();
-                // w holds the height of the game-over box (three text lines plus vertical padding)
-                // and h its width; the Rectangle below takes them in the order (x, y, h, w).
-                int w = 2 * (int)PadBig.Y + 3 * strDraw.LineSpacing;
-                int h = (int)Math.Max(Math.Max(strDraw.MeasureString(stringGO1).X,
+                // The game-over box holds three text lines plus vertical padding, and is as wide
+                // as its widest line plus horizontal padding.
+                int heightGO = 2 * (int)PadBig.Y + 3 * strDraw.LineSpacing;
+                int widthGO = (int)Math.Max(Math.Max(strDraw.MeasureString(stringGO1).X,
                     strDraw.MeasureString(stringGO2).X), stringGO3.ScreenEstate.X)
                     + 2 * (int)PadBig.X;
                 // The game-over box is right-aligned at 93% of the viewport width.
-                int x = (int)((ScreenManager.GraphicsDevice.Viewport.Width * 0.93f) - h);
-                int y = ScreenManager.GraphicsDevice.Viewport.Height / 2 - w / 2;
+                int x = (int)((ScreenManager.GraphicsDevice.Viewport.Width * 0.93f) - widthGO);
+                int y = ScreenManager.GraphicsDevice.Viewport.Height / 2 - heightGO / 2;
                 // diffX is the gap left between the score box and the game-over box, after one
                 // padding; a negative value means they overlap.
                 int diffX = (int)(x - PadBig.X - (overlay.rect.X + overlay.rect.Width));
                 if (diffX < 0) IncrementX(diffX); // not enough space, move everything more left
-                overlayGameOver.Initialize(new Rectangle(x, y, h, w), this);
+                overlayGameOver.Initialize(new Rectangle(x, y, widthGO, heightGO), this);
                 // The three game-over lines are centred horizontally in the box, starting a third
                 // of a line below the top padding.
-                posGOStr1 = new Vector2(x + h / 2 - (int)(strDraw.MeasureString(stringGO1).X / 2),
+                posGOStr1 = new Vector2(x + widthGO / 2 - (int)(strDraw.MeasureString(stringGO1).X / 2),
                     y + (int)PadBig.Y + (int)(strDraw.LineSpacing * 0.33f));
-                posGOStr2 = new Vector2(x + h / 2 - (int)(strDraw.MeasureString(stringGO2).X / 2),
+                posGOStr2 = new Vector2(x + widthGO / 2 - (int)(strDraw.MeasureString(stringGO2).X / 2),
                     posGOStr1.Y + strDraw.LineSpacing);
-                posGOStr3 = new Vector2(x + h / 2 - (int)(stringGO3.ScreenEstate.X / 2),
+                posGOStr3 = new Vector2(x + widthGO / 2 - (int)(stringGO3.ScreenEstate.X / 2),
                     posGOStr2.Y + strDraw.LineSpacing);
             }
             Enable();

@@ -138,7 +138,7 @@ namespace geo.UI
             if (overlay.rect == Rectangle.Empty)
                 InitializeOverlayHighScores();
 
-            List<UserData.HighScores.HSList.Score> sm = userData.highScores.Get(currentList);
+            List<UserData.HighScores.HSList.Score> scoreList = userData.highScores.Get(currentList);
             listIcon = ScreenManager.ListIcon(currentList);
 
             columnRank = "";
@@ -163,7 +163,7 @@ namespace geo.UI
 
             // For an empty list, only the centered message is drawn in place of the scores. The
             // columns keep only their leading newlines.
-            if (sm.Count == 0)
+            if (scoreList.Count == 0)
             {
                 posNoScoreYet = new Vector2(
                     overlay.rect.X + overlay.rect.Width/2 - strDraw.MeasureString(messageNoScoreYet).X/2,
@@ -174,12 +174,12 @@ namespace geo.UI
             {
                 noScoreYet = false;
                 int rank = 1;
-                foreach (UserData.HighScores.HSList.Score score in sm)
+                foreach (UserData.HighScores.HSList.Score score in scoreList)
                 {
                     string sep = "";
 
                     // No newline after the last row, so the columns never end with a blank line.
-                    if (rank != sm.Count)
+                    if (rank != scoreList.Count)
                         sep = Utils.newLine;
 
                     columnRank +=  rank + sep;

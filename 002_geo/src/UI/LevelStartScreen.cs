@@ -101,7 +101,7 @@ namespace geo.UI
             strDraw = ScreenManager.StringD;
             strDrawNumbers = ScreenManager.StringBigD;
             Rectangle lRect = Rectangle.Empty;
-            Vector2 vec1= strDraw.MeasureString(messageColumnNames),vec2 = strDraw.MeasureString(messageColumnValues);
+            Vector2 messageColumnNamesSize= strDraw.MeasureString(messageColumnNames),messageColumnValuesSize = strDraw.MeasureString(messageColumnValues);
             // The box is sized for a five-digit score, not the real one, so it keeps the same
             // height and width for any value up to 99999.
             string maxNumber = Utils.formatIntegerWithSpaces(99999);
@@ -109,11 +109,11 @@ namespace geo.UI
 
             // Height is the taller column, then a line gap, the points label, another gap, one
             // big-font number, and padding above and below.
-            lRect.Height = (int)(Math.Max(vec1.Y,
-                vec2.Y)) + strDraw.LineSpacing + ((int)strDraw.MeasureString(messagePointsNeeded).Y) + strDraw.LineSpacing + ((int)strDrawNumbers.MeasureString(maxNumber).Y) + 2 * (int)pad.Y;
+            lRect.Height = (int)(Math.Max(messageColumnNamesSize.Y,
+                messageColumnValuesSize.Y)) + strDraw.LineSpacing + ((int)strDraw.MeasureString(messagePointsNeeded).Y) + strDraw.LineSpacing + ((int)strDrawNumbers.MeasureString(maxNumber).Y) + 2 * (int)pad.Y;
             // Width is the widest of three rows: names, gap, values, gap and icon; the points
             // label; or the widest number. Padding is added on both sides.
-            lRect.Width = (int)(Math.Max(Math.Max(vec1.X +strDraw.MeasureString(deuxPoints).X + vec2.X+ strDraw.MeasureString(deuxPoints).X + currentIcon.Width, strDraw.MeasureString(messagePointsNeeded).X), strDrawNumbers.MeasureString(maxNumber).X)) + (int)(2 * pad.X);
+            lRect.Width = (int)(Math.Max(Math.Max(messageColumnNamesSize.X +strDraw.MeasureString(deuxPoints).X + messageColumnValuesSize.X+ strDraw.MeasureString(deuxPoints).X + currentIcon.Width, strDraw.MeasureString(messagePointsNeeded).X), strDrawNumbers.MeasureString(maxNumber).X)) + (int)(2 * pad.X);
 
             // Centred in the viewport; integer division can shift it by one pixel for odd sizes.
             lRect.X = ScreenManager.GraphicsDevice.Viewport.Width / 2 - lRect.Width / 2;
@@ -133,13 +133,13 @@ namespace geo.UI
 
             // Values start after the widest name plus the gap, so every value lines up in one
             // column.
-            posValues.X += (vec1.X + strDraw.MeasureString(deuxPoints).X);
+            posValues.X += (messageColumnNamesSize.X + strDraw.MeasureString(deuxPoints).X);
 
             posPointsNeeded = posNames;
             // Centred on the viewport, not on the box; this matches only because the box is
             // centred too.
             posPointsNeeded.X = ScreenManager.GraphicsDevice.Viewport.Width / 2 - strDraw.MeasureString(messagePointsNeeded).X / 2;
-            posPointsNeeded.Y += (vec1.Y + strDraw.LineSpacing);
+            posPointsNeeded.Y += (messageColumnNamesSize.Y + strDraw.LineSpacing);
 
             posPointsNeededValue.X = ScreenManager.GraphicsDevice.Viewport.Width / 2 - ScreenManager.StringBigD.MeasureString(messagePointsNeededValue).X / 2;
             // Starts 0.66 of a big-font line below the label's top, so it sits a bit closer than a
@@ -147,7 +147,7 @@ namespace geo.UI
             posPointsNeededValue.Y = posPointsNeeded.Y + strDrawNumbers.LineSpacing * 0.66f;
 
             // Placed after the values and the gap, and centred vertically on the values block.
-            posIcon = new Rectangle((int)posValues.X + (int)vec2.X + (int)strDraw.MeasureString(deuxPoints).X, (int)posValues.Y + (int)vec2.Y / 2 - currentIcon.Height / 2, currentIcon.Width, currentIcon.Height);
+            posIcon = new Rectangle((int)posValues.X + (int)messageColumnValuesSize.X + (int)strDraw.MeasureString(deuxPoints).X, (int)posValues.Y + (int)messageColumnValuesSize.Y / 2 - currentIcon.Height / 2, currentIcon.Width, currentIcon.Height);
             
 
         }

@@ -161,7 +161,7 @@ namespace geo.UI
                 title = titleGameName;
             }
 
-            Vector2 measured = ScreenManager.StringD.MeasureString(title); ;
+            Vector2 measured = ScreenManager.StringD.MeasureString(title);
             // Centred on a point at 60% of the overlay width, not at its middle.
             titlePos.X = overlay.rect.X + (int)(overlay.rect.Width * 0.6f) - (int)(measured.X * 0.5f);
         }

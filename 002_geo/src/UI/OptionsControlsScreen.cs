@@ -68,12 +68,12 @@ namespace geo.UI
                 bgRect.X = overlay.rect.X + overlay.rect.Width / 2 - bgRect.Width / 2;
 
 
-                int bottom = bgRect.Y + (int)(bgRect.Height * factor);
+                int labelsY = bgRect.Y + (int)(bgRect.Height * factor);
                 // The labels are centred at 16.2%, 51% and 83.4% of the image width, presumably
                 // over the parts of the picture they describe, using the measured text width.
-                RotatePosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.162f - ScreenManager.StringD.MeasureString(Rotate).X / 2), bottom);
-                ZoomPosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.51f - ScreenManager.StringD.MeasureString(Zoom).X / 2), bottom);
-                ActivatePosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.834f - ScreenManager.StringD.MeasureString(Activate).X / 2), bottom);
+                RotatePosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.162f - ScreenManager.StringD.MeasureString(Rotate).X / 2), labelsY);
+                ZoomPosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.51f - ScreenManager.StringD.MeasureString(Zoom).X / 2), labelsY);
+                ActivatePosition = new Vector2(bgRect.X + (int)(bgRect.Width * 0.834f - ScreenManager.StringD.MeasureString(Activate).X / 2), labelsY);
             }
             ScreenManager.spBegin();
             ScreenManager.spDraw(ScreenManager.textures.controls, bgRect, colorAlpha(Color.White));
@@ -87,7 +87,6 @@ namespace geo.UI
             int screenWidth, screenHeight;
             int imageWidth, imageHeight;
             int positionX, positionY;
-            int offsetRight;
             Viewport vp = ScreenManager.GraphicsDevice.Viewport; 
 
             screenWidth = vp.Width; screenHeight = ScreenManager.GraphicsDevice.Viewport.Height;
@@ -113,8 +112,7 @@ namespace geo.UI
             // amount needed to clear it.
             if (ScreenManager.OverlapOkBack_dimY((int)(positionY + imageHeight + TitleHeight / 2 + PadBig.Y)))
             { 
-                offsetRight = ScreenManager.OffsetDontOverlapOKBack(positionX+imageWidth);
-                positionX -= offsetRight;
+                positionX -= ScreenManager.OffsetDontOverlapOKBack(positionX+imageWidth);
             }
             overlay.Initialize(new Rectangle(positionX, positionY, imageWidth, imageHeight), this);
         }

@@ -92,7 +92,7 @@ namespace geo.UI
         {
             // Layout is built on first draw, when the viewport and strings are ready; overlay
             // first, because InitializePos reads overlay.rect.
-            if (overlay.rect == Rectangle.Empty) InitializeOverlayControls();
+            if (overlay.rect == Rectangle.Empty) InitializeOverlaySensitivity();
             base.Draw(gameTime);
             // Vector2.Zero marks "not laid out"; a message that truly sat at (0,0) would be laid
             // out again every frame.
@@ -172,7 +172,7 @@ namespace geo.UI
             return sliderRect.X + (int)((float)(speedInt) * (float)sliderRect.Width * 0.1f);
         }
 
-        private void InitializeOverlayControls()
+        private void InitializeOverlaySensitivity()
         {
             int viewPortWidth = ScreenManager.GraphicsDevice.Viewport.Width;
             int viewPortHeight = ScreenManager.GraphicsDevice.Viewport.Height;

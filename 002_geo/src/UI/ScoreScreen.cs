@@ -253,11 +253,11 @@ namespace geo.UI
             int  widthTexDist = Utils.Textures.WidthFromHeightAndRatio(texDistance, iconSize);
             messageUnitsWidth        = (int)strDrawNumbers.MeasureString(ScreenManager.userData.settings.units.ToString()).X;
 
-            int  wTotalDistance      = (int)strDraw.MeasureString(messageLocationNumPrefix).X     +
+            int  wLocationNum        = (int)strDraw.MeasureString(messageLocationNumPrefix).X     +
                                        (int)strDrawNumbers.MeasureString(ScreenManager.session.messageQuestionNum).X;
 
             int  wTopTitle           = (int)strDraw.MeasureString(listName).X;
-            int  width               = System.Math.Max(2*(int)pad.X + wTopTitle, 2*(int)pad.X + wTotalDistance);
+            int  width               = System.Math.Max(2*(int)pad.X + wTopTitle, 2*(int)pad.X + wLocationNum);
 
             // Widths are sized from the sample numbers "999" and "9 999", not from the current
             // values, so the box keeps one size during play.
@@ -319,7 +319,7 @@ namespace geo.UI
             // own width.
             posLocatioNumPrefix = posListName;
             posLocatioNumPrefix.Y += strDrawNumbers.LineSpacing;
-            posLocatioNumPrefix.X = r.X + (r.Width/2) - (wTotalDistance/2);
+            posLocatioNumPrefix.X = r.X + (r.Width/2) - (wLocationNum/2);
 
             posLocationNumValue = posLocatioNumPrefix;
             posLocationNumValue.X += strDraw.MeasureString(messageLocationNumPrefix).X;
