@@ -42,7 +42,7 @@ namespace geo
 		/// Half turn about Y converts the quad from the modelling orientation into the game's axes;
 		/// verticesAsInGeoGame is derived from it once, at type load.
 		/// </summary>
-		private static Matrix rotationForMyFormat = Matrix.CreateRotationY (3.14159265358979f);
+		private static Matrix rotationForMyFormat = Matrix.CreateRotationY (MathHelper.Pi);
 		private static Vector3[] verticesAsInBlender = new Vector3[]{
 			new Vector3 (posX, center.Y + halfSizeOfSide, center.Z + halfSizeOfSide),
 			new Vector3 (posX, center.Y - halfSizeOfSide, center.Z + halfSizeOfSide),
@@ -273,18 +273,18 @@ namespace geo
 			float originalX = 0f, interpolationOrigin = 0f;
 			for (int i = 0; i < nbVertexDividedByTwo; i++)
 			{
-				int i1, i2, i3;
+				int i1, i2, previous;
 				if (!isFlagFixedOnTheRight) 
 				{
 					i1 = 2 * i;
 					i2 = i1 + 1;
-					i3 = i1 - 1;
+					previous = i1 - 1;
 				} 
 				else
 				{
 					i1 = (nbVertex - 1) - (2 * i);
 					i2 = i1 - 1;
-					i3 = i1 + 1;
+					previous = i1 + 1;
 				}
 
 				float ratioFlag = (float)i / (float)nbVertexDividedByTwo;
@@ -296,7 +296,7 @@ namespace geo
 					if (!affected) 
 					{
 						interpolationOrigin = ratioFlag;
-						originalX = arrayForThisInstance [i3].Position.X;
+						originalX = arrayForThisInstance [previous].Position.X;
 					}
 
 					// Rebases the ratio so the first moving column sits at 0, i.e. at angle PI/2.

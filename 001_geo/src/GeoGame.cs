@@ -360,8 +360,7 @@ namespace geo
                 this.game.launchInfo = launchInfo;
                 if (!this.game.launchInfo.isChallenge)
                 {
-                    int listIDint = (int)launchInfo.listID;
-                    this.game.locData.switchList(listIDint);
+                    this.game.locData.switchList((int)launchInfo.listID);
                     // -1 for pointsNeeded marks a session that is not a challenge.
                     this.game.session.reset(this.game.locData.CurrentClamp, -1, launchInfo.listID, -1);
                     this.game.menu.scoreScreen.Initialize(launchInfo.listID, false);
@@ -1098,13 +1097,13 @@ namespace geo
             }
             private VertexPositionColor[] getCheminPointsTransformed(Matrix matrixWorld)
             {
-                VertexPositionColor[] tabCPC;
-                tabCPC = cheminPoints.ToArray();
-                for (int i = 0; i < tabCPC.Length; i++)
+                VertexPositionColor[] cheminPointsArray;
+                cheminPointsArray = cheminPoints.ToArray();
+                for (int i = 0; i < cheminPointsArray.Length; i++)
                 {
-                    tabCPC[i].Position = Vector3.Transform(tabCPC[i].Position, matrixWorld);
+                    cheminPointsArray[i].Position = Vector3.Transform(cheminPointsArray[i].Position, matrixWorld);
                 }
-                return tabCPC;
+                return cheminPointsArray;
             }
             public void render(GraphicsDevice device, Matrix cameraViewMatrix, Matrix cameraProjectionMatrix, Matrix matrixWorld)
             {
@@ -1120,9 +1119,9 @@ namespace geo
                     {
                         pass.Begin();
                         device.VertexDeclaration = solutionPtrVertexDeclaration;
-                        VertexPositionColor[] tabCPC;
-                        tabCPC = getCheminPointsTransformed(matrixWorld);
-                        device.DrawUserIndexedPrimitives<VertexPositionColor>(cheminPrimitiveType, tabCPC, 0/*vertexOffset*/, cheminPoints.Count/*numVertices*/, cheminIndices.ToArray(), 0/*indexOffset*/, cheminPrimitiveNumber/*primitiveCount*/);
+                        VertexPositionColor[] cheminPointsArray;
+                        cheminPointsArray = getCheminPointsTransformed(matrixWorld);
+                        device.DrawUserIndexedPrimitives<VertexPositionColor>(cheminPrimitiveType, cheminPointsArray, 0/*vertexOffset*/, cheminPoints.Count/*numVertices*/, cheminIndices.ToArray(), 0/*indexOffset*/, cheminPrimitiveNumber/*primitiveCount*/);
                         pass.End();
                     }
                     effect.End();
@@ -1161,7 +1160,7 @@ namespace geo
                 float aspectRatio = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.AspectRatio;
                 this.lighting = new Lighting();
 
-                device.PreferredBackBufferWidth = (int)(prefferedW);
+                device.PreferredBackBufferWidth = prefferedW;
                 // The back buffer is 1280 wide, with a height that keeps the aspect of the
                 // desktop. For example, 16:9 gives 720.
                 device.PreferredBackBufferHeight = (int)(prefferedW / aspectRatio);
@@ -1304,11 +1303,8 @@ namespace geo
                     {//compute once.
                         int w;
                         int h;
-                        Viewport viewport;
-                        viewport = device.GraphicsDevice.Viewport;
-                        w = viewport.Width;
-                        viewport = device.GraphicsDevice.Viewport;
-                        h = viewport.Height;
+                        w = device.GraphicsDevice.Viewport.Width;
+                        h = device.GraphicsDevice.Viewport.Height;
                         Vector3 screenCenter;
                         screenCenter = new Vector3(w * 0.5f, h * 0.5f, 0);
                         Vector3 upVector;
@@ -1326,8 +1322,7 @@ namespace geo
                             throw new System.Exception("too early, cameraProj is not set");
                         }
                         Matrix projection;
-                        viewport = device.GraphicsDevice.Viewport;
-                        projection = Matrix.CreatePerspective(viewport.Width, device.GraphicsDevice.Viewport.Height, distance, distance + 10);
+                        projection = Matrix.CreatePerspective(device.GraphicsDevice.Viewport.Width, device.GraphicsDevice.Viewport.Height, distance, distance + 10);
                         viewProjMatrixForRoundLine = view * projection;
                     }
                     return viewProjMatrixForRoundLine;
@@ -1437,34 +1432,34 @@ namespace geo
 
                 // The background is split into four tiles, left and right crossed with low and
                 // high, so the texture wraps around in both directions as the globe turns.
-                Rectangle usr2, logo2, usrRest, logoRest;
+                Rectangle srcHalf, destHalf, src, dest;
 
                 //copy half visible.
-                usr2 = new Rectangle(source.X + offsetSource, source.Y, source.Width - offsetSource, source.Height);
-                logo2 = new Rectangle(0 /*screen.X*/, 0 /*screen.Y*/, offsetDest, screen.Height);
+                srcHalf = new Rectangle(source.X + offsetSource, source.Y, source.Width - offsetSource, source.Height);
+                destHalf = new Rectangle(0 /*screen.X*/, 0 /*screen.Y*/, offsetDest, screen.Height);
 
                 //begin GB
-                usrRest = usr2;
-                usrRest.Height = usrRest.Height - offsetSourceZ;
-                logoRest = logo2;
-                logoRest.Y = (HEIGHT - offsetDestZ);
-                logoRest.Height = offsetDestZ;
-                destGB = logoRest;
-                srcGB = usrRest; //end GB.
+                src = srcHalf;
+                src.Height = src.Height - offsetSourceZ;
+                dest = destHalf;
+                dest.Y = (HEIGHT - offsetDestZ);
+                dest.Height = offsetDestZ;
+                destGB = dest;
+                srcGB = src; //end GB.
 
                 //begin GH
-                usrRest = usr2;
-                usrRest.Y = usrRest.Y + (usr2.Height - offsetSourceZ);
-                usrRest.Height = offsetSourceZ;
-                logoRest = logo2;
-                logoRest.Height = logoRest.Height - offsetDestZ;
-                destGH = logoRest;
-                srcGH = usrRest;
+                src = srcHalf;
+                src.Y = src.Y + (srcHalf.Height - offsetSourceZ);
+                src.Height = offsetSourceZ;
+                dest = destHalf;
+                dest.Height = dest.Height - offsetDestZ;
+                destGH = dest;
+                srcGH = src;
                 //end GH.
 
                 //copy half hidden.
-                usr2 = new Rectangle(source.X, source.Y, offsetSource, source.Height);//begin at :          0=begin of image.
-                logo2 = new Rectangle(offsetDest, source.Y, WIDTH - offsetDest, HEIGHT);
+                srcHalf = new Rectangle(source.X, source.Y, offsetSource, source.Height);//begin at :          0=begin of image.
+                destHalf = new Rectangle(offsetDest, source.Y, WIDTH - offsetDest, HEIGHT);
 
                 //copy to allow separation of image.
                 //   source                                  destination^
@@ -1478,22 +1473,22 @@ namespace geo
                 //|__________|                               |_______V 
 
                 //begin DB
-                usrRest = usr2;
-                usrRest.Height = usrRest.Height - offsetSourceZ;
-                logoRest = logo2;
-                logoRest.Y = (HEIGHT - offsetDestZ);
-                logoRest.Height = offsetDestZ;
-                destDB = logoRest;
-                srcDB = usrRest; //end DB.
+                src = srcHalf;
+                src.Height = src.Height - offsetSourceZ;
+                dest = destHalf;
+                dest.Y = (HEIGHT - offsetDestZ);
+                dest.Height = offsetDestZ;
+                destDB = dest;
+                srcDB = src; //end DB.
 
                 //begin DH
-                usrRest = usr2;
-                usrRest.Y = usrRest.Y + (usr2.Height - offsetSourceZ);
-                usrRest.Height = offsetSourceZ;
-                logoRest = logo2;
-                logoRest.Height = logoRest.Height - offsetDestZ;
-                destDH = logoRest;
-                srcDH = usrRest; //end DH.
+                src = srcHalf;
+                src.Y = src.Y + (srcHalf.Height - offsetSourceZ);
+                src.Height = offsetSourceZ;
+                dest = destHalf;
+                dest.Height = dest.Height - offsetDestZ;
+                destDH = dest;
+                srcDH = src; //end DH.
             }
 
         } //end class background.
@@ -1992,10 +1987,9 @@ namespace geo
 
             public void loadCountryFlagTexture(Microsoft.Xna.Framework.Content.ContentManager Content, string path, int flagIndex, GraphicsDevice device, int width, int height)
             {
-                int curTex = flagIndex;
                 // Loading is skipped when the index matches. Otherwise the previous texture is
                 // unloaded first, through its own ContentManager.
-                if (textureCurrentIndex == curTex)
+                if (textureCurrentIndex == flagIndex)
                 {//already loaded, done.
                     return;
                 }
@@ -2006,7 +2000,7 @@ namespace geo
                     disposeCountryFlagTexture();
                 }
 
-                textureCurrentIndex = curTex;
+                textureCurrentIndex = flagIndex;
                 if (countryTextureList[textureCurrentIndex] == null)
                 {
                     countryTextureList[textureCurrentIndex] = new TextureWithLoader(this.game, path);
@@ -2128,10 +2122,10 @@ namespace geo
                         throw new System.Exception("flag texture is Disposed :(");
                     }
                 }
-                Matrix tmpMatrixFlagUser = (whichFlag == FlagUserOrCountry.User ? matrixFlagUser : matrixFlagCountry);
+                Matrix matrixFlag = (whichFlag == FlagUserOrCountry.User ? matrixFlagUser : matrixFlagCountry);
                 if (shouldApplyMatrix)
                 {
-                    tmpMatrixFlagUser *= matrixWorld;
+                    matrixFlag *= matrixWorld;
                 }
                 Matrix tmpFlagMatrix = Matrix.Identity;
 
@@ -2140,22 +2134,22 @@ namespace geo
                 {//draw country
                     if ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East))
                     {
-                        tmpFlagMatrix = matrixFlagOtherSide * tmpMatrixFlagUser;
+                        tmpFlagMatrix = matrixFlagOtherSide * matrixFlag;
                     }
                     else
                     {
-                        tmpFlagMatrix = tmpMatrixFlagUser;
+                        tmpFlagMatrix = matrixFlag;
                     }
                 }
                 else
                 {//draw user
                     if (directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West)
                     {
-                        tmpFlagMatrix = matrixFlagOtherSide * tmpMatrixFlagUser;
+                        tmpFlagMatrix = matrixFlagOtherSide * matrixFlag;
                     }
                     else
                     {
-                        tmpFlagMatrix = tmpMatrixFlagUser;
+                        tmpFlagMatrix = matrixFlag;
                     }
                 }
                 if (whichFlag == FlagUserOrCountry.Country)
@@ -2197,11 +2191,11 @@ namespace geo
                         if (((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.West) && (whichFlag == FlagUserOrCountry.Country)) ||
                             ((directionMoveToCorrect.directionLongi == DirectionDeplacement.EW.East) && (whichFlag == FlagUserOrCountry.User)))
                         {
-                            effect.World = matrixFlagRotationForRight * tmpMatrixFlagUser;//orientation face xplus
+                            effect.World = matrixFlagRotationForRight * matrixFlag;//orientation face xplus
                         }
                         else
                         {
-                            effect.World = tmpMatrixFlagUser;
+                            effect.World = matrixFlag;
                         }
                         effect.View = cameraViewMatrix;
                         effect.Projection = cameraProjectionMatrix;
@@ -2682,7 +2676,7 @@ namespace geo
 
                     }
                     // Kept to 1..9. speedRatio maps this linearly onto 0 to 1.8, so 5 gives 1.0.
-                    this.speedRatioInt = (int)MathHelper.Clamp(this.speedRatioInt, 1, (int)9);
+                    this.speedRatioInt = (int)MathHelper.Clamp(this.speedRatioInt, 1, 9);
                     RequireSaving = true;
                 }
                 public float speedRatio()
@@ -3203,7 +3197,7 @@ namespace geo
             {
                 if (transitionRatio == 1f)
                 {//no transition
-                    DrawPerso.DrawModel(this.models[(int)this.current], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
+                    DrawPerso.DrawModel(this.models[this.current], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
                 }
                 else
                 {
@@ -3216,25 +3210,25 @@ namespace geo
                     float alphaPrevious;
                     alphaPrevious = (transitionRatio > 0.5f ? (transitionRatio - 0.5f) * 2f : 0f);
 
-                    this.models[(int)this.previous].Alpha = MathHelper.SmoothStep(1f, 0f, alphaPrevious);
-                    this.models[(int)this.current].Alpha = MathHelper.SmoothStep(0f, 1f, alphaCurrent);
-                    DrawPerso.DrawModel(this.models[(int)this.previous], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
-                    DrawPerso.DrawModel(this.models[(int)this.current], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
+                    this.models[this.previous].Alpha = MathHelper.SmoothStep(1f, 0f, alphaPrevious);
+                    this.models[this.current].Alpha = MathHelper.SmoothStep(0f, 1f, alphaCurrent);
+                    DrawPerso.DrawModel(this.models[this.previous], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
+                    DrawPerso.DrawModel(this.models[this.current], world, true, false, Color.Black, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
                 }
 
                 if (userDataSettings.optionBordersActive && !AreBordersForbidden)
                 {
-                    ModelAlpha borders;
+                    ModelAlpha bordersModel;
                     Matrix mat;
                     Color color;
                     switch (currentList)
                     {
                         case geo.Location.LocationData.ListID.USA:
-                            borders = this.borders.modelUSAFedStates;
+                            bordersModel = this.borders.modelUSAFedStates;
                             mat = world;
                             break;
                         default:
-                            borders = this.borders.model;
+                            bordersModel = this.borders.model;
                             // The world borders are slightly enlarged and offset to avoid
                             // z-fighting and line up with the texture. The USA borders are not.
                             mat = world * Planets.Borders.matrixDecalage;
@@ -3248,7 +3242,7 @@ namespace geo
                         transitionBordersActivate = Utils.incrementRatio(transitionBordersActivate, transitionBordersActivateNbFrames);
                         color.A = (byte)(255 * transitionBordersActivate);
                     }
-                    DrawPerso.DrawModel(borders, mat, true, true, color, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
+                    DrawPerso.DrawModel(bordersModel, mat, true, true, color, true, cameraViewMatrix, cameraProjectionMatrix, this.lighting.Direction);
                 }
             }
 
@@ -4001,15 +3995,15 @@ LocationData.ListID.CAPITALS
                             if (state.AnyHighScoreInTheseSessions)
                             {
                                 //keep seeing high score list.
-                                int BESTrank;
-                                BESTrank = UserData.HighScores.HSList.nbScore + 1;
+                                int bestRank;
+                                bestRank = UserData.HighScores.HSList.nbScore + 1;
                                 foreach (var hs in state.highScoresInTheseSessions)
                                 {
-                                    int TMPrank;
-                                    TMPrank = this.userData.highScores.getRank(hs.isChallenge, hs.notChallengeListID, hs.score);
-                                    if (TMPrank < BESTrank)
+                                    int rank;
+                                    rank = this.userData.highScores.getRank(hs.isChallenge, hs.notChallengeListID, hs.score);
+                                    if (rank < bestRank)
                                     {
-                                        BESTrank = TMPrank;
+                                        bestRank = rank;
                                         this.state.highScoreListToShow = GeoGame.UserData.HighScores.findHSList(hs.isChallenge, hs.notChallengeListID);
                                     }
                                     this.userData.highScores.addNew(hs.isChallenge, hs.notChallengeListID, hs.score, hs.averageAccuracyMiles, hs.averageSpeedMilliSec, this.menu.keyboardScreen.Value);
@@ -4311,9 +4305,6 @@ LocationData.ListID.CAPITALS
             // The new state is stored before the setup below, which reads state.current.
             state.current = newState;
 
-            float tmpFloat;
-            float tmpFloat2;
-            Matrix tmpUserFlagStartMatrix;
             switch (newState)
             {
                 case State.StateType.START_LEVEL:
@@ -4366,15 +4357,15 @@ LocationData.ListID.CAPITALS
                         locationChosen = view.getCurrent();
                         userData.settings.skipAnim = false;
 
-                        tmpFloat = locationToFind.getLatitudeAnglesDeg();
-                        tmpFloat2 = LocationData.convertLongitudeToAnglesDeg(locationToFind);
+                        float latitudeToFind = locationToFind.getLatitudeAnglesDeg();
+                        float longitudeToFind = LocationData.convertLongitudeToAnglesDeg(locationToFind);
 
-                        this.directionMoveToCorrect.computeMoveToCorrect(locationChosen, tmpFloat, tmpFloat2);
+                        this.directionMoveToCorrect.computeMoveToCorrect(locationChosen, latitudeToFind, longitudeToFind);
                         flags.initialiseMatrixUserFlag(this.directionMoveToCorrect, this.zoom.zoomRatioGlobal);
                         state.camPosOnChoosing = this.draw.camera3D_Position.X;
 
                         //patch if +180.0° and -180.0°
-                        if ((Math.Sign(locationChosen.angleLong) != Math.Sign(tmpFloat2)) && Math.Abs(tmpFloat2 - locationChosen.angleLong) > 180.0f)
+                        if ((Math.Sign(locationChosen.angleLong) != Math.Sign(longitudeToFind)) && Math.Abs(longitudeToFind - locationChosen.angleLong) > 180.0f)
                         {
                             if (locationChosen.angleLong >= 0)
                             {
@@ -4392,23 +4383,23 @@ LocationData.ListID.CAPITALS
                 case State.StateType.SOLUTION_MOVE_TO_CORRECT:
                     {
                         state.is_moveToCorrectFinishing = false;
-                        tmpFloat = (float)(state.distanceToCorrectEstimation / ConstantDistanceMaxMilesBeforeCheminIsRed);
-                        tmpFloat = MathHelper.Clamp(tmpFloat, 0, 1);
-                        tmpFloat2 = 1;
+                        float distanceRatioToMaxForColor = (float)(state.distanceToCorrectEstimation / ConstantDistanceMaxMilesBeforeCheminIsRed);
+                        distanceRatioToMaxForColor = MathHelper.Clamp(distanceRatioToMaxForColor, 0, 1);
+                        float factor = 1;
                         // Camera distance grows with distance, reaching camPosMax at one full
                         // circumference.
                         if (state.distanceToCorrectEstimation < ConstantCircumferenceMeanMiles)
                         {
-                            tmpFloat2 = (float)state.distanceToCorrectEstimation / ConstantCircumferenceMeanMiles;
+                            factor = (float)state.distanceToCorrectEstimation / ConstantCircumferenceMeanMiles;
                         }
-                        state.moveFromChosenToCorrectLoc_finalPosX = MathHelper.Lerp(DrawPerso.camPosMin, draw.camPosMax, tmpFloat2);
+                        state.moveFromChosenToCorrectLoc_finalPosX = MathHelper.Lerp(DrawPerso.camPosMin, draw.camPosMax, factor);
                         flags.initialiseMatrixCountryFlag(this.directionMoveToCorrect, this.zoom.zoomRatioGlobal, draw.camPosMax, draw.camPosRange);
 
                         state.distanceUpToThisFrame = 0;
                         // The user flag is tied to the current globe orientation so it stays on
                         // its spot as the globe turns.
-                        tmpUserFlagStartMatrix = Matrix.Invert(matrixWorld);
-                        flags.stickUserFlag(tmpUserFlagStartMatrix);
+                        Matrix invertedMatrixWorld = Matrix.Invert(matrixWorld);
+                        flags.stickUserFlag(invertedMatrixWorld);
                         flags.updateMatrixFlagUser(this.zoom.zoomRatioGlobal, state.dropRedPinRatio);
 
                         state.timerStareAtCorrectLoc = -1f;
@@ -4416,7 +4407,7 @@ LocationData.ListID.CAPITALS
 
                         flags.updateMatrixFlagCountry(state.current, state.moveToCorrectRatio, this.zoom.zoomRatioGlobal);
 
-                        chemin.reset(this.planets.isCurrentSkinDark(), tmpFloat);
+                        chemin.reset(this.planets.isCurrentSkinDark(), distanceRatioToMaxForColor);
                     } //end case SOLUTION_MOVE_TO_CORRECT
                     break;
                 case State.StateType.END_SESSION:

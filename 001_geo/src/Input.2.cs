@@ -96,7 +96,7 @@ namespace geo
             padIndexFound = false;
             // -1 is not a valid PlayerIndex; Update throws if it is still set once a pad is marked
             // as found.
-            playerIndex = (PlayerIndex)(-1);
+            playerIndex = (PlayerIndex)(Utils.Undefined.syst);
         }
 
         public void InitializePost() {
@@ -104,12 +104,12 @@ namespace geo
 
         // ------------------------------------------------------------------- //
 
-        public GamePadState padGetState(PlayerIndex playerIndex, bool checkForDisco)
+        public GamePadState padGetState(PlayerIndex playerIndex, bool checkForDisconnection)
         {
             GamePadState gpState = GamePad.GetState(playerIndex);
             // Only the chosen pad's disconnection is reported to the game; the pad search passes
             // false so empty slots don't flag a disconnect.
-            if (checkForDisco) game.state.GamePadConnected = gpState.IsConnected;
+            if (checkForDisconnection) game.state.GamePadConnected = gpState.IsConnected;
             return gpState;
         }
 
@@ -398,7 +398,7 @@ namespace geo
                 findPadIndex(gameTime);
                 return;
             }
-            if ((int)playerIndex == -1)
+            if ((int)playerIndex == Utils.Undefined.syst)
             {
                 throw new Exception("player Index == -1");
             }

@@ -316,7 +316,6 @@ public class Input
     /// </summary>
     public void add(Action action)
     {
-        long tmpLong;
         bool ok;
         Keys key;
 
@@ -341,8 +340,7 @@ public class Input
                     {//userSettings : sensitivity : these lines prevent a slow pressure and a quick pressure to have same effect.
                         // Passes a repeat only when the game tick count modulo 80 is 10 or less.
                         // That lets 11 of the 80 tick values through, about one in seven.
-                        tmpLong = gameTime.TotalGameTime.Ticks % 80;
-                        if (tmpLong > 10)
+                        if (gameTime.TotalGameTime.Ticks % 80 > 10)
                         {
                             ok = false; //1/4 countable time.
                         }
@@ -358,7 +356,7 @@ public class Input
             if (!actionsToComeFromIn.Contains(action))
             {
                 actionsToComeFromIn.Add(action);
-                keysToComeFromIn.Add((Microsoft.Xna.Framework.Input.Keys)key);
+                keysToComeFromIn.Add(key);
             }
             else
             {
@@ -404,7 +402,7 @@ public class Input
             if (releaseInfo.fastRelease)
             {//the user made the effort to quickly press a button and release.
                 //so he wants fast steps.
-                ret = keysEqual(Keys.None, keys) || keysToComeFromIn.Contains((Microsoft.Xna.Framework.Input.Keys)keys);
+                ret = keysEqual(Keys.None, keys) || keysToComeFromIn.Contains(keys);
             }
             else
             {

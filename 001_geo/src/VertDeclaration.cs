@@ -22,9 +22,8 @@ namespace geo{
             this.device = device;
             Dispose();
             decl = new VertexDeclaration(device, QuadVertex.Elements);
-            float inc = 0.5f;
             // Shifts texture coordinates by half a pixel so texels line up with pixels.
-            Vector2 hp = new Vector2(inc/device.Viewport.Width, 0.5f/device.Viewport.Height);
+            Vector2 hp = new Vector2(0.5f/device.Viewport.Width, 0.5f/device.Viewport.Height);
             var aspectRatio = device.Viewport.AspectRatio;
             // Y is scaled by the aspect ratio so the quad keeps equal pixel width and height,
             // keeping the circle round.

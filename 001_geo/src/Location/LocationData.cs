@@ -368,8 +368,8 @@ namespace geo.Location
                 lists[(int)ListID.SOUTH_AMERICA].clampInfo.latMax = 57f;
             }
 
-            // Makes the South America area reach at least 12.5 degrees north, and the clamp at
-            // line 321 makes it reach at least 57 degrees south.
+            // Makes the South America area reach at least 12.5 degrees north, and the latMax clamp
+            // just above makes it reach at least 57 degrees south.
             if (lists[(int)ListID.SOUTH_AMERICA].clampInfo.latMin > -12.5f)
             {
                 lists[(int)ListID.SOUTH_AMERICA].clampInfo.latMin = -12.5f;
@@ -494,10 +494,10 @@ namespace geo.Location
                             // The eighth UNESCO field holds "rank type", for example "123 C". It
                             // is split at the first space into a number and a C, N or M code. Any
                             // other code throws.
-                            string[] firstItems = Utils.splitString(items[7].Trim('"'), " ", 2);
+                            string[] unescoStrings = Utils.splitString(items[7].Trim('"'), " ", 2);
 
-                            unescoRank = int.Parse(firstItems[0]);
-                            unescoType = Location.UnescoTypeParse(firstItems[1]);
+                            unescoRank = int.Parse(unescoStrings[0]);
+                            unescoType = Location.UnescoTypeParse(unescoStrings[1]);
                         }
                         else
                         {
@@ -1070,9 +1070,9 @@ namespace geo.Location
 #endregion
 
 #region class conversions
-        public static LocationAnglesDeg convertLatLongToAnglesDeg(LocationLatLong locAnglesDeg)
+        public static LocationAnglesDeg convertLatLongToAnglesDeg(LocationLatLong loc)
         {
-            return new LocationAnglesDeg(convertLatitudeToAnglesDeg(locAnglesDeg), convertLongitudeToAnglesDeg(locAnglesDeg));
+            return new LocationAnglesDeg(convertLatitudeToAnglesDeg(loc), convertLongitudeToAnglesDeg(loc));
         }
 
         /// <summary>
@@ -1160,10 +1160,9 @@ namespace geo.Location
             // both points leaves the result unchanged, so the internal convention gives the same
             // distances as standard coordinates. Example: two points 1 degree apart on the equator
             // are about 69 miles apart.
-            double dist = 3963 * Math.Acos(Math.Min(1.0d,
+            return 3963 * Math.Acos(Math.Min(1.0d,
 				Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1)
 				));
-            return dist;
         }
 
         public static string calculateDistanceString(double distanceMiles)

@@ -21,9 +21,9 @@ namespace geo.UI
         string messageNight = "NIGHT";
 
         /// <summary>
-        /// Stays Bad until an entry is activated, so readers should check Value before using it.
+        /// Stays undefined until an entry is activated, so readers should check Value before using it.
         /// </summary>
-        GeoGame.Planets.SkinID value = GeoGame.Planets.SkinID.Bad;
+        GeoGame.Planets.SkinID value = (GeoGame.Planets.SkinID)(Utils.Undefined.syst);
 
         public ChooseSkinScreen(ScreenManager m, Texture2D texDay, Texture2D texNight) : base(m)
         {
@@ -31,14 +31,14 @@ namespace geo.UI
             ID = geo.UI.ScreenManager.GameScreenID.ChooseSkin;
             isMenuEntryWithValue = true;
 
-            MenuEntryValue<EntryImage> e1 = new MenuEntryValue<EntryImage>(new EntryImage(texDay, imageRatio), messageDay);
-            MenuEntryValue<EntryImage> e2 = new MenuEntryValue<EntryImage>(new EntryImage(texNight, imageRatio), messageNight);
+            MenuEntryValue<EntryImage> dayEntry = new MenuEntryValue<EntryImage>(new EntryImage(texDay, imageRatio), messageDay);
+            MenuEntryValue<EntryImage> nightEntry = new MenuEntryValue<EntryImage>(new EntryImage(texNight, imageRatio), messageNight);
 
-            e1.Activated += new EventHandler<EventArgs>(dayActivated);
-            e2.Activated += new EventHandler<EventArgs>(nightActivated);
+            dayEntry.Activated += new EventHandler<EventArgs>(dayActivated);
+            nightEntry.Activated += new EventHandler<EventArgs>(nightActivated);
 
-            MenuEntries.Add(e1);
-            MenuEntries.Add(e2);
+            MenuEntries.Add(dayEntry);
+            MenuEntries.Add(nightEntry);
 
             overlayTypeX = OverlayTypeX.Center;
             overlayTypeY = OverlayTypeY.Center;

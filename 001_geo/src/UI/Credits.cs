@@ -62,7 +62,7 @@ namespace geo.UI
         {
             int screenWidth, screenHeight; 
             int rectCreditsWidth, rectCreditsHeight;
-            int mes1Width;
+            int widthCurrentMessage;
             int rectCreditsTopLeft_x, rectCreditsTopLeft_y;
             screenWidth = ScreenManager.GraphicsDevice.Viewport.Width;
             screenHeight = ScreenManager.GraphicsDevice.Viewport.Height;
@@ -70,8 +70,8 @@ namespace geo.UI
             rectCreditsHeight = (int)(screenHeight * 0.79);
 
             // Wraps each message only when it is wider than the box less its padding.
-            mes1Width = (int)ScreenManager.Font.MeasureString(this.messagePart1).X + (int)(2f * PadBig.X);
-            if (mes1Width > rectCreditsWidth) {
+            widthCurrentMessage = (int)ScreenManager.Font.MeasureString(this.messagePart1).X + (int)(2f * PadBig.X);
+            if (widthCurrentMessage > rectCreditsWidth) {
                 this.messagePart1 = Utils.WrapStringWidth(this.messagePart1, this.ScreenManager.Font, rectCreditsWidth - (int)(2f * PadBig.X));
             }
 
@@ -85,8 +85,8 @@ namespace geo.UI
             this.messagePart1Pos.X = rectCreditsTopLeft_x + PadBig.X;
             this.messagePart1Pos.Y = rectCreditsTopLeft_y + PadBig.Y;
 
-            mes1Width = (int)ScreenManager.Font.MeasureString(this.messagePart2).X + (int)(2f * PadBig.X);
-            if (mes1Width > rectCreditsWidth) {
+            widthCurrentMessage = (int)ScreenManager.Font.MeasureString(this.messagePart2).X + (int)(2f * PadBig.X);
+            if (widthCurrentMessage > rectCreditsWidth) {
                 this.messagePart2 = Utils.WrapStringWidth(this.messagePart2, this.ScreenManager.Font, rectCreditsWidth - (int)(2f * PadBig.X));
             }
             overlayMyName.Width = (int)(rectCreditsWidth - 2f * PadBig.X);
@@ -112,7 +112,7 @@ namespace geo.UI
                 }
             } else if (action == Input.Action.MENU_DOWN) {
                 // Scrolls down only while lines still remain hidden below the visible area.
-                if (Utils.WrapStringHeight_isNecessary(this.messagePart2, this.ScreenManager.Font, overlay.rect.Height - (int)(2f * PadBig.Y) - this.messagePart2OffsetY, this.startLine)) {
+                if (Utils.WrapStringHeight_IsItNecessary(this.messagePart2, this.ScreenManager.Font, overlay.rect.Height - (int)(2f * PadBig.Y) - this.messagePart2OffsetY, this.startLine)) {
                     startLine++;
                 }
             }
@@ -126,7 +126,7 @@ namespace geo.UI
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            this.canScrollDown = Utils.WrapStringHeight_isNecessary(this.messagePart2, this.ScreenManager.Font, overlay.rect.Height - (int)(2f * PadBig.Y) - this.messagePart2OffsetY, this.startLine);
+            this.canScrollDown = Utils.WrapStringHeight_IsItNecessary(this.messagePart2, this.ScreenManager.Font, overlay.rect.Height - (int)(2f * PadBig.Y) - this.messagePart2OffsetY, this.startLine);
             this.canScrollUp = this.startLine > 0;
         }
     }

@@ -59,9 +59,9 @@ namespace geo.UI {
             }
             // new high score for challenge ?
             if (isChallenge && finalScore.Gameover) {
-                // Challenge scores are always ranked against the ChallengePro list, whatever list
-                // this round used.
-                highScoreRankChallenge = highScores.getRank(true, LocationData.ListID.ChallengePro, finalScore.totalScoreChallenge);
+                // Challenge scores are always ranked against the Challenge high-score list,
+                // whatever list this round used.
+                highScoreRankChallenge = highScores.getRank(true, (LocationData.ListID)(Utils.Undefined.syst), finalScore.totalScoreChallenge);
                 if (highScoreRankChallenge <= HighScores.HSList.nbScore) {
                     this.stringNewHighScoreChallenge = messageHighScore + " #" + highScoreRankChallenge + messageFor + messageChallenge;
                 }
@@ -89,7 +89,7 @@ namespace geo.UI {
                                  (launchInfo.isChallenge ? sessionName : total);
             // Width of the label column, measured from the indented labels so the values column
             // starts past the widest one. It is also the column offset used in Draw.
-            int maxSpeedStringWidth = (int) ScreenManager.Font.MeasureString(
+            int labelColumnWidth = (int) ScreenManager.Font.MeasureString(
                 "  " + best + Utils.newLine +
                 "  " + worst + Utils.newLine +
                 "  " + average + Utils.newLine +
@@ -133,11 +133,11 @@ namespace geo.UI {
             Vector2 measureMessageValues = this.ScreenManager.Font.MeasureString(messageValues);
             // Padding left of the labels, between the columns and right of the values, e.g. 20 +
             // 150 + 20 + 120 + 20 = 330 pixels.
-            rectOverlay.Width = (int)(PadBig.X + maxSpeedStringWidth + PadBig.X + measureMessageValues.X + PadBig.X);
+            rectOverlay.Width = (int)(PadBig.X + labelColumnWidth + PadBig.X + measureMessageValues.X + PadBig.X);
             rectOverlay.Height = (int)(PadBig.Y * 2 + Math.Max(measureMessageColumnNames.Y, measureMessageValues.Y));
             rectOverlay.X = this.ScreenManager.GraphicsDevice.Viewport.Width / 2 - rectOverlay.Width / 2;
             rectOverlay.Y = this.ScreenManager.GraphicsDevice.Viewport.Height / 2 - rectOverlay.Height / 2;
-            this.offsetColumnValues = maxSpeedStringWidth;
+            this.offsetColumnValues = labelColumnWidth;
 
             if (this.stringNewHighScoreList != null) {
                 // Each high-score line may widen the box and always adds one line of height.

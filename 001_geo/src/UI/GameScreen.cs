@@ -19,7 +19,7 @@ namespace geo.UI
 
         /// <summary>
         /// Identifies the screen kind; Draw, Initialize and the overlay code compare it against
-        /// Question, Intro, StartMenu, Score and ChooseList, and ask the ScreenManager whether it
+        /// Question, Intro, MainMenu, Score and ChooseList, and ask the ScreenManager whether it
         /// is a gameplay or OKBack screen.
         /// </summary>
         public ScreenManager.GameScreenID ID;
@@ -40,7 +40,7 @@ namespace geo.UI
         protected bool hasFooter;
 
         /// <summary>
-        /// Appears nowhere else in this class.
+        /// Bottom of the question and score boxes, as a fraction of the viewport height.
         /// </summary>
         protected static float decalageYRatioForGamePlayScreens = 0.94f;
 
@@ -615,11 +615,10 @@ namespace geo.UI
 
             if (!isPopup)
             {
-                Viewport vp = ScreenManager.GraphicsDevice.Viewport;
                 // A regular menu puts the panel at the bottom-right, about 3.4% in from the right
                 // edge, with its bottom at 90% of the height. A popup centres the panel near the
                 // bottom of its own overlay and hides the panel's background.
-                rect.X = (int)(vp.Width * 0.966f) - rect.Width;
+                rect.X = (int)(viewport.Width * 0.966f) - rect.Width;
                 rect.Y = (int)(ScreenManager.GraphicsDevice.Viewport.Height * 0.9f) - rect.Height;
                 overlayOKBack.overlay.Show = true; // normal menu
             }
@@ -650,8 +649,8 @@ namespace geo.UI
 
             // The text Y is the icon's vertical middle; DrawString's origin of half the font
             // height centres the text on it.
-            overlayOKBack.strOKPos = new Vector2(rectOK.X + rectOK.Width + (int)PadSmall.X, rectOK.Y + (int)((rectOK.Height * 1) / 2));
-            overlayOKBack.strBackPos = new Vector2(rectBack.X + rectBack.Width + (int)PadSmall.X, rectBack.Y + (int)((rectBack.Height * 1) / 2));
+            overlayOKBack.strOKPos = new Vector2(rectOK.X + rectOK.Width + (int)PadSmall.X, rectOK.Y + (rectOK.Height * 1) / 2);
+            overlayOKBack.strBackPos = new Vector2(rectBack.X + rectBack.Width + (int)PadSmall.X, rectBack.Y + (rectBack.Height * 1) / 2);
         }
 
         /// <summary>
@@ -665,7 +664,7 @@ namespace geo.UI
             DrawOverlay(gameTime, overlayTitle, colorOverlay(), false);
             ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, title, titlePos, colorText(), 0f, ScreenManager.FontDecalageForHalfHeight(ScreenManager.Font, 0, title), 1f, SpriteEffects.None, 0f);
             
-            if (ID == ScreenManager.GameScreenID.StartMenu)
+            if (ID == ScreenManager.GameScreenID.MainMenu)
                 ScreenManager.SpriteBatch.Draw(ScreenManager.textures.gameIconSmall, titleIconRect, colorAlpha(Color.White));
         }
         protected void UpdateOverlayTitle()
@@ -699,15 +698,15 @@ namespace geo.UI
             // which is half the font height.
             titlePos.Y = rect.Y + (int)(rect.Height * 0.5f) - (int)(titleSize.Y / 2.0f) + ScreenManager.Font.LineSpacing * 0.5f;
 
-            if (ID == ScreenManager.GameScreenID.StartMenu)
+            if (ID == ScreenManager.GameScreenID.MainMenu)
             {
                 titleIconRect = rect;
                 titleIconRect.Height -= 2 * (int)PadSmall.X;
-                titleIconRect.Width = Utils.TextureGetCorrectWidth(ScreenManager.textures.gameIconSmall, titleIconRect.Height);
+                titleIconRect.Width = Utils.Textures.WidthFromHeightAndRatio(ScreenManager.textures.gameIconSmall, titleIconRect.Height);
                 titleIconRect.X += (int)(PadSmall.X * 1f);
                 titleIconRect.Y += (int)(PadSmall.Y * 0.8f);
 
-                // On the StartMenu the title text is centred in the space to the right of the
+                // On the MainMenu the title text is centred in the space to the right of the
                 // icon.
                 titlePos.X = rect.X + titleIconRect.Width + ((rect.Width - (int)PadSmall.X - titleIconRect.Width) / 2) - ((int)titleSize.X / 2);
             }

@@ -101,7 +101,7 @@ namespace geo.UI
 					// Stepping back from the first list wraps to the last: casting -1 back to the
 					// enum is caught below and replaced with nbLists-1, so list ids must run
 					// 0..nbLists-1 with no gaps.
-					currentList = (HSList.ID)(currentList-1);
+					currentList = currentList-1;
 					if (currentList == (HSList.ID)(-1)) currentList = (HSList.ID)(HighScores.nbLists-1);
 					updateCurrentList();
 					break;
@@ -228,28 +228,28 @@ namespace geo.UI
 		{
 			SpriteFont font = ScreenManager.Font; //use  the main font
 
-			Vector2 d = PadBig;
+			Vector2 pad = PadBig;
 
 			// A name of nbLettersName Z characters stands for the widest name a player can enter.
 			string sampleName = ""; for (int i=0; i< nbLettersName; i++) sampleName+="Z";
 			
 			// Height allows a padding band above and below plus nbScore rows and four header
 			// lines; the headers use two lines of text and two blank lines.
-			int height = (2*(int)d.Y + (4+HSList.nbScore)*font.LineSpacing);
+			int height = (2*(int)pad.Y + (4+HSList.nbScore)*font.LineSpacing);
 
 			int width = 
-				2*(int)d.X +  //inner pads around color overlay
-				4*(int)d.X;  //padding between columns
+				2*(int)pad.X +  //inner pads around color overlay
+				4*(int)pad.X;  //padding between columns
 
 			//determine which is widest string in each column pair (title + some number)
 			//this determines where the next column will start -> we don't overlap
-			int w1 = (int)Math.Max(font.MeasureString(columnRank).X, font.MeasureString (HSList.nbScore.ToString()).X);
-			int w2 = (int)Math.Max(font.MeasureString(columnName).X, font.MeasureString (sampleName).X);
-			int w3 = (int)Math.Max(font.MeasureString(columnScore).X, font.MeasureString (Utils.formatIntegerWithSpaces(GeoGame.Session.Score.MaxMax)).X);
-			int w4 = (int)Math.Max(font.MeasureString(columnAvgAcc).X, font.MeasureString (Utils.formatIntegerWithSpaces(99999)).X);
-			int w5 = (int)Math.Max(font.MeasureString(columnAvgSpeed).X, font.MeasureString ("99.9").X);
+			int colRanks = (int)Math.Max(font.MeasureString(columnRank).X, font.MeasureString (HSList.nbScore.ToString()).X);
+			int colNames = (int)Math.Max(font.MeasureString(columnName).X, font.MeasureString (sampleName).X);
+			int colScore = (int)Math.Max(font.MeasureString(columnScore).X, font.MeasureString (Utils.formatIntegerWithSpaces(GeoGame.Session.Score.MaxMax)).X);
+			int colAcc = (int)Math.Max(font.MeasureString(columnAvgAcc).X, font.MeasureString (Utils.formatIntegerWithSpaces(99999)).X);
+			int colSpeed = (int)Math.Max(font.MeasureString(columnAvgSpeed).X, font.MeasureString ("99.9").X);
 
-			width += w1+w2+w3+w4+w5;
+			width += colRanks+colNames+colScore+colAcc+colSpeed;
 
 			// The overlay widens if needed so the title plus a pad on each side fits.
 			width = Math.Max(width,titleWidth + (int)(2*PadBig.X)); //title must fit
@@ -275,16 +275,16 @@ namespace geo.UI
 			
 			//calculate positions for the columns
 			y = overlay.rect.Y;
-			int yy = y + (int)d.Y;
+			int columnsY = y + (int)pad.Y;
 
-			posRanks = new Vector2(x+PadBig.X,yy);
+			posRanks = new Vector2(x+PadBig.X,columnsY);
 			
 			// Each column starts after the previous column's reserved width plus one pad, matching
 			// the four inter-column pads counted in width.
-			posNames = new Vector2(posRanks.X+w1+(int)d.X,yy);
-			posScores = new Vector2(posNames.X+w2+(int)d.X,yy);
-			posAccuracy = new Vector2(posScores.X+w3+(int)d.X,yy);
-			posSpeed = new Vector2(posAccuracy.X+w4+(int)d.X,yy);
+			posNames = new Vector2(posRanks.X+colRanks+(int)pad.X,columnsY);
+			posScores = new Vector2(posNames.X+colNames+(int)pad.X,columnsY);
+			posAccuracy = new Vector2(posScores.X+colScore+(int)pad.X,columnsY);
+			posSpeed = new Vector2(posAccuracy.X+colAcc+(int)pad.X,columnsY);
 		}
 
 		//number of letters the name can contain

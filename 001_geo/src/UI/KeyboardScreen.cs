@@ -58,7 +58,7 @@ namespace geo.UI
 			// The footer is centred on the viewport using the width precomputed in resolveStrings.
 			// It sits one line above the overlay's bottom padding, in the extra row reserved by
 			// InitializeKeyboardScreen.
-			Vector2 pos = new Vector2( (int)(ScreenManager.GraphicsDevice.Viewport.Width/2)-(int)(buttonFooterWidth/2), overlay.rect.Y + overlay.rect.Height - PadBig.Y - ScreenManager.Font.LineSpacing);
+			Vector2 pos = new Vector2( ScreenManager.GraphicsDevice.Viewport.Width/2-buttonFooterWidth/2, overlay.rect.Y + overlay.rect.Height - PadBig.Y - ScreenManager.Font.LineSpacing);
 
 			ScreenManager.SpriteBatch.Draw (ScreenManager.textures.buttonA, new Rectangle ((int)pos.X,(int)pos.Y,ScreenManager.textures.buttonA.Width,ScreenManager.textures.buttonA.Height),colorOverlay());
 			pos.X += ScreenManager.textures.buttonA.Width + PadSmall.X;
@@ -112,9 +112,8 @@ namespace geo.UI
 			int overlayWidth = keyboard.Width + 2 * (int)PadBig.X;
 			// The extra LineSpacing leaves room for the button-hint footer.
 			int overlayHeight = keyboard.Height + 2 * (int)PadBig.Y + ScreenManager.Font.LineSpacing;
-			var _vp = ScreenManager.GraphicsDevice.Viewport;
-			var overlayRect = new Rectangle(_vp.Width / 2 - overlayWidth / 2, 
-				(int)(ScreenManager.GraphicsDevice.Viewport.Height / 2-overlayHeight / 2), 
+			var overlayRect = new Rectangle(ScreenManager.GraphicsDevice.Viewport.Width / 2 - overlayWidth / 2, 
+				ScreenManager.GraphicsDevice.Viewport.Height / 2-overlayHeight / 2, 
 				overlayWidth, overlayHeight);
 			overlay.Initialize (overlayRect, this);
 			UpdateOverlayTitle ();

@@ -289,7 +289,7 @@ namespace geo.UI
             // With a 720 px screen and a ratio of 0.25 the height is 180 px. The width comes from
             // the texture for that height.
             size.Y = (int)(screenHeight * ratioToScreenHeight);
-            size.X = Utils.TextureGetCorrectWidth(tex, (int)size.Y);
+            size.X = Utils.Textures.WidthFromHeightAndRatio(tex, (int)size.Y);
         }
 
         // called within the Draw loop

@@ -128,14 +128,14 @@ namespace geo.UI
                     MenuEntry menuEntry = menuEntries[i];
                     // Each entry is centred vertically on the cursor: the cursor advances half the
                     // entry height before drawing it and half after.
-                    cursor.Y += (int)((float)menuEntry.ScreenEstate(this).Y * 0.5f);
+                    cursor.Y += (int)(menuEntry.ScreenEstate(this).Y * 0.5f);
                     cursor.X = overlay.rect.X + PadBig.X;
 
 
                     bool isSelected = IsActive && (i == selectedEntry);
                     menuEntry.Draw(this, cursor, isSelected, gameTime);
 
-                    cursor.Y += (int)((float)menuEntry.ScreenEstate(this).Y * 0.5f);
+                    cursor.Y += (int)(menuEntry.ScreenEstate(this).Y * 0.5f);
                 }
             }
             this.ScreenManager.SpriteBatch.End();
@@ -175,8 +175,8 @@ namespace geo.UI
                 }
 
             // This prevent titles from being too big for the overlay.
-            // (For start menu game title)
-            if (ID != ScreenManager.GameScreenID.StartMenu)
+            // (For main menu game title)
+            if (ID != ScreenManager.GameScreenID.MainMenu)
             {
                 int sizeTitleX = (int)(ScreenManager.Font.MeasureString(title).X);
                 if (sizeTitleX > size.X) size.X = sizeTitleX;

@@ -63,7 +63,7 @@ namespace geo.UI
 			// The overlay is laid out lazily on the first Draw, once the viewport is known.
 			if( overlay.rect == Rectangle.Empty )
 			{
-				UpdateOverlayControls();
+				UpdateOverlaySensitivity();
 			}
 
 			base.Draw (gameTime);
@@ -137,7 +137,7 @@ namespace geo.UI
 			if (currentS != previousS)
 			{
 				currentString = ScreenManager.userData.settings.speedRatioInt.ToString ();
-				buttonRect.X = decalageInSlider(ScreenManager.userData.settings.speedRatioInt) - (int)(buttonRect.Width / 2);
+				buttonRect.X = decalageInSlider(ScreenManager.userData.settings.speedRatioInt) - buttonRect.Width / 2;
 				currentStringPos.X = buttonRect.X + buttonRect.Width / 2 - ScreenManager.Font.MeasureString (currentString).X / 2;
 			}
 		}
@@ -148,7 +148,7 @@ namespace geo.UI
 		/// </summary>
 		private int decalageInSlider(int speedInt) { return sliderRect.X + (int)((float)speedInt*(float)sliderRect.Width * 0.10f); }
 
-		public void UpdateOverlayControls()
+		public void UpdateOverlaySensitivity()
 		{
 			var vp = ScreenManager.GraphicsDevice.Viewport;
 			int overlayWidth = vp.Width;

@@ -1,5 +1,3 @@
-using Input = geo.UI.GUI.Controls.NavigationInput.Input;
-
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -9,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using geo.UI.GUI.Controls;
 
 
 namespace geo.UI
@@ -117,8 +114,7 @@ namespace geo.UI
 			
 			// -1 marks an unknown population, so that line is left out.
 			if(pop!=-1){
-				string tmp = this.messageLocDetails;
-				this.messageLocDetails = tmp+Utils.newLine+this.prefixPopulation+" : "+formatPop(pop);
+				this.messageLocDetails = this.messageLocDetails+Utils.newLine+this.prefixPopulation+" : "+formatPop(pop);
 			}
 			
 			

@@ -197,9 +197,9 @@ namespace geo.UI
     }
 
     private void InitializeOverlayScore() {
-      int iconsWidth = (int)(1.5f * font.LineSpacing);
-      int timeIconWidth = Utils.TextureGetCorrectWidth(texTime, iconsWidth);
-      int distanceIconWidth = Utils.TextureGetCorrectWidth(texDistance, iconsWidth);
+      int iconSize = (int)(1.5f * font.LineSpacing);
+      int timeIconWidth = Utils.Textures.WidthFromHeightAndRatio(texTime, iconSize);
+      int distanceIconWidth = Utils.Textures.WidthFromHeightAndRatio(texDistance, iconSize);
       
       messageUnitsWidth = (int)font.MeasureString(ScreenManager.userData.settings.units.ToString()).X;
       int messageQuestionWidth = (int)font.MeasureString(messageLocationNum + " " + ScreenManager.session.messageQuestionNum).X;
@@ -263,9 +263,9 @@ namespace geo.UI
       
       // Icons and slider positions
       rect = overlayCurrent.rect;
-      posIconTime = new Rectangle(rect.X + (int)pad.X, rect.Y + (int)pad.Y, timeIconWidth, iconsWidth);
+      posIconTime = new Rectangle(rect.X + (int)pad.X, rect.Y + (int)pad.Y, timeIconWidth, iconSize);
       posIconDistance = new Rectangle(rect.X + (int)pad.X, rect.Y + posIconTime.Height + (int)pad.Y, distanceIconWidth,
-      														  iconsWidth);
+      														  iconSize);
       posUnits = new Vector2(rect.X + rect.Width / 2, rect.Y + rect.Height - (int)pad.Y - (int) (font.LineSpacing * 0.66f));
 
       

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using geo.Location;
-using geo.Geometry;
 #endregion
 
 namespace geo.UI
@@ -144,7 +143,7 @@ namespace geo.UI
         /// </summary>
         public Texture2D ListIcon(GeoGame.UserData.HighScores.HSList.ID highScoreListID) {
             LocationData.ListID listID = gameCallBacks.HighScoreListID_to_QuestionListID(highScoreListID);
-            if (listID == (LocationData.ListID)(-1)) return null;
+            if (listID == (LocationData.ListID)(Utils.Undefined.syst)) return null;
             return textures.questionListIconsSmall[(int)listID];
         }
         #endregion
@@ -307,7 +306,7 @@ namespace geo.UI
             globalMenuSwitchBeforeExit = true;
             currentGameScreenID = GameScreenID.MainMenu;
             // -1 marks "no previous screen"; no enum member has that value.
-            previousGameScreenID = (GameScreenID)(-1);
+            previousGameScreenID = (GameScreenID)(Utils.Undefined.syst);
 
             Font = fonts.UI;
             FontMenu = fonts.UI_MENU;
@@ -412,24 +411,24 @@ namespace geo.UI
             if (globalMenuSwitch) throw new Exception("big bug");
             globalMenuSwitch = true;
             mainMenu.setPause(gameCallBacks.IsPaused);
-            if (highScoreID == (GeoGame.UserData.HighScores.HSList.ID)(-1)) {
+            if (highScoreID == (GeoGame.UserData.HighScores.HSList.ID)(Utils.Undefined.syst)) {
                 // The current ID is set to -1 first, so GiveFocusTo skips disabling a screen that
                 // is already hidden. This also leaves -1 as the previous ID, which
                 // wasOKBackAlreadyDrawnAsNotPopup relies on.
                 var backupCurrentGameScreenID = currentGameScreenID;
-                currentGameScreenID = (GameScreenID)(-1);
+                currentGameScreenID = (GameScreenID)(Utils.Undefined.syst);
                 GiveFocusTo(backupCurrentGameScreenID);
             } else {
                 // The previous ID is cleared to -1 so that wasOKBackAlreadyDrawnAsNotPopup reports
                 // true for the high-score screen.
-                previousGameScreenID = (GameScreenID)(-1);
+                previousGameScreenID = (GameScreenID)(Utils.Undefined.syst);
                 currentGameScreenID = GameScreenID.HighScores;
                 highScoresScreen.Enable(highScoreID);
             }
         }
         public void ShowMainMenu()
         {
-            ShowMainMenu((GeoGame.UserData.HighScores.HSList.ID)(-1));
+            ShowMainMenu((GeoGame.UserData.HighScores.HSList.ID)(Utils.Undefined.syst));
         }
 
         public void SwitchPauseMenu()
@@ -457,7 +456,7 @@ namespace geo.UI
         /// </summary>
         public void GiveFocusTo(GameScreenID ID)
         {
-            if (currentGameScreenID != (GameScreenID)(-1)) {
+            if (currentGameScreenID != (GameScreenID)(Utils.Undefined.syst)) {
                 GameScreen screen = getGameScreen(currentGameScreenID);
                 screen.Disable();
             }
@@ -473,7 +472,7 @@ namespace geo.UI
         /// True when the focused screen was reached straight from a closed menu (-1) or from the
         /// exit dialog.
         /// </summary>
-        public bool wasOKBackAlreadyDrawnAsNotPopup() { return ((previousGameScreenID == (GameScreenID)(-1)) || (previousGameScreenID == GameScreenID.Exit)); }
+        public bool wasOKBackAlreadyDrawnAsNotPopup() { return ((previousGameScreenID == (GameScreenID)(Utils.Undefined.syst)) || (previousGameScreenID == GameScreenID.Exit)); }
         #endregion
         #region Initialize / Content / Update / Input / Draw
         public override void Initialize() {
@@ -481,7 +480,6 @@ namespace geo.UI
             isInitialized = true;
         }
         protected override void LoadContent() {
-            ContentManager content = Game.Content;
             spriteBatch = new SpriteBatch(GraphicsDevice);
             foreach (GameScreen screen in screens) screen.LoadContent();
         }
