@@ -1,466 +1,640 @@
-using geo;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
-using System;
-using System.Collections.Generic;
-
-
-/// <summary>
-/// All sources of input (pad and keyboard) will be converted to action events before being processed.
-/// How it works.
-/// Sources : GamePad and Keyboard handled in class Input.
-///     Update() -> translateFromIn() -> converts pad/keyboard incoming data into action event -> add(Action).
-/// Then, GeoGame:
-///     accessible via Input.isAvailable(Action)
-///                and Input.isAvailableHighestPriority(Action)
-/// </summary>
-public class Input
+namespace geo
 {
+    using System;
+
+    using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Audio;
+    using Microsoft.Xna.Framework.Content;
+    using Microsoft.Xna.Framework.Graphics;
+    using Microsoft.Xna.Framework.Input;
+    using Microsoft.Xna.Framework.Storage;
+
+
     /// <summary>
-    /// Per-instance state for the key-repeat throttle. A first press after a release sets release;
-    /// the following press within a second sets fastRelease.
+    /// This class handles all user inputs to the game and translates them
+    /// to one of an abstract set of predefined actions in the game.
+    /// It supports using a virtual keyboard, and analog joystick for menu navigation,
+    /// and functions as an input mediator for callbacks to game instance as well.
     /// </summary>
-    private class MyReleaseInfo
+    public class Input
     {
-        public bool release;
-        public bool fastRelease;
-        public double timeoutForFastRelease;
-        public MyReleaseInfo()
+        /// <summary>
+        /// Declared here but unused by the code in this class.
+        /// </summary>
+        private const int debugWinPadIndex = 0;
+
+        public enum Action
         {
-            release = false;
-            fastRelease = false;
-        }
-    }
+            ZOOM_IN = 0,
+            ZOOM_OUT = 1,
+            ROTATE_RIGHT = 2,
+            ROTATE_LEFT = 3,
+            ROTATE_UP = 4,
+            ROTATE_DOWN = 5,
 
-    //members.
-    GamePadState gamePadState;
-    KeyboardState keyboardState;
-    List<Action> actionsToComeFromIn;
-    List<Keys> keysAllowedToRepeat;
-    List<Keys> keysToComeFromIn;
-    System.Collections.Generic.Dictionary<Action,
-                                          Keys> mappingActionToGamePad;
-    System.Collections.Generic.Dictionary<Action,
-                                          Keys> mappingActionToKeyboard;
-    System.Collections.Generic.Dictionary<Keys,
-                                          Action> mappingKeyboardToAction;
-    System.Collections.Generic.Dictionary<Buttons,
-                                          Action> mappingGamePadToAction;
-    MyReleaseInfo releaseInfo;
-    GeoGame game;
-    GameTime gameTime;
-    /// <summary>
-    /// (PlayerIndex)4 lies outside the four valid pads and means that no pad has been found yet.
-    /// PadIndexFound tests for exactly this value.
-    /// </summary>
-    public PlayerIndex PlayerIndex = (PlayerIndex)4;
+            EXIT   = 6,
+            PAUSE  = 7,
+            ACTIVATE  = 8,
+            SWITCH_DEBUG  = 9,
+            DEBUG2  = 10,
 
-    /// <summary>
-    /// initialization() must run first, because the loop below adds to keysAllowedToRepeat, which
-    /// it allocates.
-    /// </summary>
-    public Input(GeoGame game)
-    {
-        int i;
+            MENU_UP  = 11,
+            MENU_DOWN  = 12,
+            MENU_LEFT  = 13,
+            MENU_RIGHT  = 14,
 
-        this.game = game;
+            MENU_BACK  = 15,
+            ROTATE_DIGITAL_UP  = 16,
+            ROTATE_DIGITAL_DOWN = 17,
+            ROTATE_DIGITAL_LEFT = 18,
+            ROTATE_DIGITAL_RIGHT = 19,
 
-        initialization();
+            BUTTON_X = 20,
 
-        //begin : definition of my actions.
-        //declare keyboard <--> action mapping.
-        mappingKeyboardToAction = new System.Collections.Generic.Dictionary<Keys, Action>
-        {
-            { Keys.Enter,  Action.OK },
-            { Keys.Space,  Action.ACTIVATE_CHOICE },
-            { Keys.Up, Action.ROTATE_DIGITAL_UP },
-            { Keys.Down, Action.ROTATE_DIGITAL_DOWN },
-            { Keys.Left, Action.ROTATE_DIGITAL_LEFT },
-            { Keys.Right, Action.ROTATE_DIGITAL_RIGHT },
-            { Keys.Q, Action.QUIT },
-            { Keys.B, Action.SWITCH_BACKGROUND },
-            { Keys.Escape, Action.PAUSE},
-            { Keys.D, Action.DEBUG_MENU}
-        };
-        //declare keyboard <--> fast release 
-        string[] keysAllowedToRepeatAsString = { "Up", "Down", "Left", "Right", "PageUp", "PageDown", "F1", "F2", "F4", "F5", "F9" };
-        // Enum.Parse throws on any name that is not a Keys member. The names here match XNA Keys
-        // names, ignoring case.
-        for (i = 0; i < keysAllowedToRepeatAsString.Length; i++)
-        {
-            keysAllowedToRepeat.Add(Input.toKeys(keysAllowedToRepeatAsString[i]));
+            /// <summary>
+            /// Returned by the thumbstick mapping when no direction applies; also passed to the
+            /// menu's HandleInput in that case.
+            /// </summary>
+            NONE
         }
 
-        //declare gamePad <--> action mapping.
-        mappingGamePadToAction = new System.Collections.Generic.Dictionary<Buttons, Action>
-        {
-            { Buttons.B, Action.QUIT },
-            { Buttons.X,  Action.QUIT },
-            { Buttons.Y, Action.QUIT },
-            { Buttons.DPadUp,    Action.ROTATE_DIGITAL_UP },
-            { Buttons.DPadDown,  Action.ROTATE_DIGITAL_DOWN },
-            { Buttons.DPadLeft,  Action.ROTATE_DIGITAL_LEFT },
-            { Buttons.DPadRight, Action.ROTATE_DIGITAL_RIGHT },
-            { Buttons.Start, Action.PAUSE},
-            { Buttons.LeftShoulder, Action.DEBUG_MENU},
-            { Buttons.RightShoulder, Action.DEBUG_MENU},
-            { Buttons.RightTrigger, Action.ZOOM_IN},
-            { Buttons.LeftTrigger, Action.ZOOM_OUT},
-            { Buttons.A, Action.ACTIVATE_CHOICE},
-            { Buttons.Back, Action.SWITCH_BACKGROUND}
-        };
+        GeoGame              game;
 
-        //begin : declare information to release buttons.
-        releaseInfo = new MyReleaseInfo();
-        // These repeat the MyReleaseInfo constructor defaults and also set the timeout to 0, so
-        // fast release has already expired on the first Update.
-        releaseInfo.release = false;
-        releaseInfo.fastRelease = false;
-        releaseInfo.timeoutForFastRelease = 0;
-        //end   : declare information to release buttons.
+        bool                 padIndexFound; // looking for what existing pads will be activating the game
+        PlayerIndex          playerIndex;
+        GamePadState         padState, padPreviousState;
+        double               timerAfterFindPadMs;
+        public bool          PadIndexFound { get { return padIndexFound; } }
+        public PlayerIndex   PlayerIndex { get { return playerIndex; } }
+        public string        PlayerIndexString { get { return playerIndex.ToString(); } }
+        /// <summary>
+        /// One remembered state per pad index 0 to 3, so a press and release can be detected on
+        /// each pad while no pad is chosen yet.
+        /// </summary>
+        Microsoft.Xna.Framework.Input.GamePadState[] padPreviousStatesForFindPad = new Microsoft.Xna.Framework.Input.GamePadState[ 4 ];
 
-        mappingActionToKeyboard = new System.Collections.Generic.Dictionary<Action, Keys>();
-        // This builds the reverse map. When two keys map to the same action, the first one
-        // enumerated wins, so each action has one key.
-        Dictionary<Keys, Action>.Enumerator it;
-        it = mappingKeyboardToAction.GetEnumerator();
-        while (it.MoveNext())
+        // avoid repeated menus
+        Int32       frameIntervaleForRepeat = 10;
+
+        /// <summary>
+        /// Actions polled while the virtual keyboard is active. BUTTON_X is included so the
+        /// keyboard can use the X button.
+        /// </summary>
+        private static Action[] VirtualKeyboardActions = { 
+            Action.ACTIVATE, Action.MENU_BACK, Action.MENU_DOWN, Action.MENU_LEFT, Action.MENU_RIGHT, Action.MENU_UP,
+           Action.BUTTON_X};
+
+        /// <summary>
+        /// Order sets the order in which actions reach the menu in a single frame.
+        /// </summary>
+        private static Action[] MenuActions = { 
+            Action.ACTIVATE, Action.MENU_BACK, Action.MENU_UP, Action.MENU_DOWN, Action.MENU_LEFT, Action.MENU_RIGHT };
+
+        public Input(GeoGame game)
         {
-            KeyValuePair<Keys, Action> current;
-            current = it.Current;
-            if (!mappingActionToKeyboard.ContainsKey(current.Value))
+            this.game = game;
+            padIndexFound = false;
+            // -1 is not a valid PlayerIndex; Update throws if it is still set once a pad is marked
+            // as found.
+            playerIndex = (PlayerIndex)(Utils.Undefined.syst);
+        }
+
+        public void InitializePost() {
+        }
+
+        // ------------------------------------------------------------------- //
+
+        public GamePadState padGetState(PlayerIndex playerIndex, bool checkForDisconnection)
+        {
+            GamePadState gpState = GamePad.GetState(playerIndex);
+            // Only the chosen pad's disconnection is reported to the game; the pad search passes
+            // false so empty slots don't flag a disconnect.
+            if (checkForDisconnection) game.state.GamePadConnected = gpState.IsConnected;
+            return gpState;
+        }
+
+        // ------------------------------------------------------------------- //
+
+        private bool isPressed(Buttons b)
+        {
+            return padState.IsButtonDown(b);
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool wasPressed(Buttons b)
+        {
+            return padPreviousState.IsButtonDown(b);
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool justReleased(Buttons b)
+        {
+            return (padPreviousState.IsButtonDown(b) == true) && (padState.IsButtonDown(b) == false);
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool justPressed(Buttons b)
+        {
+            return (padPreviousState.IsButtonDown(b) == false) && (padState.IsButtonDown(b) == true);
+        }
+        // ------------------------------------------------------------------- //
+
+        static private Buttons padMapping(Action action)
+        {
+            // Actions with no case, such as DEBUG2 and the menu directions, fall back to Start. A
+            // button used by several actions, like A for ROTATE_DOWN and ACTIVATE, fires all of
+            // them.
+            Buttons result = Buttons.Start;
+
+            switch (action)
             {
-                mappingActionToKeyboard.Add(current.Value, current.Key);
+                case Action.ZOOM_IN:
+                    result = Buttons.DPadUp;
+                    break;
+                case Action.ZOOM_OUT:
+                    result = Buttons.DPadDown;
+                    break;
+                case Action.EXIT:
+                    result = Buttons.Back;
+                    break;
+
+                case Action.ROTATE_RIGHT:
+                    result = Buttons.B;
+                    break;
+                case Action.ROTATE_LEFT:
+                    result = Buttons.X;
+                    break;
+                case Action.ROTATE_UP:
+                    result = Buttons.Y;
+                    break;
+                case Action.ROTATE_DOWN:
+                    result = Buttons.A;
+                    break;
+
+                case Action.ACTIVATE:
+                    result = Buttons.A;
+                    break;
+
+                case Action.SWITCH_DEBUG:
+                    result = Buttons.Y;
+                    break;
+
+                case Action.PAUSE:
+                    result = Buttons.Start;
+                    break;
+
+                case Action.MENU_BACK:
+                    result = Buttons.B;
+                    break;
+
+                case Action.BUTTON_X:
+                    result = Buttons.X;
+                    break;
+                
+            }
+            return result;
+        }
+        // ------------------------------------------------------------------- //
+
+        enum GamePadPadButton
+        {
+            Up, Down, Left, Right
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool justReleased(GamePadPadButton button)
+        {
+            switch (button)
+            {
+                case GamePadPadButton.Up:
+                    return padPreviousState.DPad.Up == ButtonState.Pressed
+                        && padState.DPad.Up == ButtonState.Released;
+                case GamePadPadButton.Down:
+                    return padPreviousState.DPad.Down == ButtonState.Pressed
+                        && padState.DPad.Down == ButtonState.Released;
+                case GamePadPadButton.Left:
+                    return padPreviousState.DPad.Left == ButtonState.Pressed
+                        && padState.DPad.Left == ButtonState.Released;
+                case GamePadPadButton.Right:
+                    return padPreviousState.DPad.Right == ButtonState.Pressed
+                        && padState.DPad.Right == ButtonState.Released;
+            }
+            return false;
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool isPressed(GamePadPadButton button)
+        {
+            switch (button)
+            {
+                case GamePadPadButton.Up:
+                    return padState.DPad.Up == ButtonState.Pressed;
+                case GamePadPadButton.Down:
+                    return padState.DPad.Down == ButtonState.Pressed;
+                case GamePadPadButton.Left:
+                    return padState.DPad.Left == ButtonState.Pressed;
+                case GamePadPadButton.Right:
+                    return padState.DPad.Right == ButtonState.Pressed;
+            }
+            return false;
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool padMenu(Action action, bool allowRepeat)
+        {
+            Input.GamePadPadButton buttonPad;
+            switch (action)
+            {
+                case Action.MENU_UP:
+                    buttonPad = Input.GamePadPadButton.Up;
+                    break;
+                case Action.MENU_DOWN:
+                    buttonPad = Input.GamePadPadButton.Down;
+                    break;
+                case Action.MENU_LEFT:
+                    buttonPad = Input.GamePadPadButton.Left;
+                    break;
+                case Action.MENU_RIGHT:
+                    buttonPad = Input.GamePadPadButton.Right;
+                    break;
+                default:
+                    return false;
+            }
+            if (allowRepeat)
+                return isPressed(buttonPad);
+            // Without repeat a D-pad direction fires once on release; with repeat it reports every
+            // frame it is held, and the caller throttles that by frame count.
+            return justReleased(buttonPad);
+        }
+        // ------------------------------------------------------------------- //
+
+        private bool isActionFiredOrFiring(Input.Action action, bool allowRepeatScroll, bool allowRepeatActivate, int slowerRepeatRatio)
+        {
+            // Held ACTIVATE fires only on frames that are multiples of the repeat interval, and
+            // the release edge is not checked on this path.
+            if (allowRepeatActivate && action == Action.ACTIVATE)
+            {
+                return game.CurrentFrame % (frameIntervaleForRepeat * slowerRepeatRatio) == 0 && isPressed(padMapping(action));
+            }
+            else if (allowRepeatScroll == false)
+            {
+                return this.isActionFiredOrFiring(action);
+            }
+            switch (action)
+            {
+                case Action.MENU_UP:
+                case Action.MENU_DOWN:
+                case Action.MENU_LEFT:
+                case Action.MENU_RIGHT:
+                    if (this.isActionFiredOrFiring(action))
+                        return true;
+                    // The release edge always fires; while held, the direction also fires on each
+                    // interval frame. With interval 10 and ratio 1, a hold fires on frames 0, 10,
+                    // 20 and so on.
+                    return game.CurrentFrame % (frameIntervaleForRepeat * slowerRepeatRatio) == 0 && padMenu(action, allowRepeatScroll);
+                case Action.ACTIVATE:
+                default:
+                    return isActionFiredOrFiring(action);
             }
         }
-        // Each Buttons value is stored cast to Keys. Several buttons map to QUIT and DEBUG_MENU,
-        // so only the first of each is kept; translateFromIn reads every mapped button instead.
-        mappingActionToGamePad = new System.Collections.Generic.Dictionary<Action, Keys>();
-        Dictionary<Buttons, Action>.Enumerator itp;
-        itp = mappingGamePadToAction.GetEnumerator();
-        while (itp.MoveNext())
+        // ------------------------------------------------------------------- //
+
+        private bool isActionFiredOrFiring(Input.Action action)
         {
-            KeyValuePair<Buttons, Action> current;
-            current = itp.Current;
-            if (!mappingActionToGamePad.ContainsKey(current.Value))
+            switch (action)
             {
-                // This cast is only a storage trick. The number is a Buttons flag, not a real
-                // keyboard key.
-                mappingActionToGamePad.Add(current.Value, (Keys)current.Key);
+                case Action.MENU_DOWN:
+                    return justReleased(GamePadPadButton.Down);
+
+                case Action.MENU_UP:
+                    return justReleased(GamePadPadButton.Up);
+
+                case Action.MENU_LEFT:
+                    return justReleased(GamePadPadButton.Left);
+
+                case Action.MENU_RIGHT:
+                    return justReleased(GamePadPadButton.Right);
+                case Action.ROTATE_DIGITAL_DOWN:
+                    return isPressed(GamePadPadButton.Down);
+
+                case Action.ROTATE_DIGITAL_UP:
+                    return isPressed(GamePadPadButton.Up);
+
+                case Action.ROTATE_DIGITAL_LEFT:
+                    return isPressed(GamePadPadButton.Left);
+
+                case Action.ROTATE_DIGITAL_RIGHT:
+                    return isPressed(GamePadPadButton.Right);
+
+                default:
+                    return justReleased(padMapping(action));
             }
         }
-    } //end Input();
+        // ------------------------------------------------------------------- //
 
-    /// <summary>
-    /// Load PlayerIndex, assumes that PlayerIndex is not connected so that no action is triggered.
-    /// </summary>
-    public void InitializePost()
-    {
-        int i;
-        bool found;
-        i = 0;
-        found = false;
-        PlayerIndex currentIndex;
-        // Scans pads 1 to 4 and keeps the first one that is connected. If none is connected,
-        // PlayerIndex stays at 4 and PadIndexFound stays false.
-        while (i < 4 && !found)
+        private void findPadIndex(GameTime gameTime)
         {
-            currentIndex = (PlayerIndex)i;
-            GamePadCapabilities capabilities = GamePad.GetCapabilities(currentIndex);
-            if (capabilities.IsConnected)
+            bool controllerFound = false;
+            // Pads 0 to 3 are polled in order, and the first one with a button just released
+            // becomes the player's pad.
+            for (int i = 0; i < 4; i++)
             {
-                PlayerIndex = currentIndex;
-                found = true;
-            }
-            i++;
-        }
-    }
-
-
-    public string PlayerIndexString
-    {
-        get
-        {
-            // Gives a one-based label, so PlayerIndex.One shows as "1". With no pad found the
-            // label is "5".
-            return ((int)PlayerIndex + 1).ToString();
-        }
-    }
-
-    /// <summary>
-    /// Convert a string "A" into a Keyboard code for the user (aka Keys.A)
-    /// </summary>
-    /// <param name="str"> The string to be converted.</param>
-    /// <returns>The asked Keys.*.</returns>
-    public static Microsoft.Xna.Framework.Input.Keys toKeys(string str)
-    {
-        return (Microsoft.Xna.Framework.Input.Keys)System.Enum.Parse(typeof(Microsoft.Xna.Framework.Input.Keys), str, true);
-    }
-
-    public bool PadIndexFound
-    {
-        get
-        {
-            return PlayerIndex != (PlayerIndex)4;
-        }
-    }
-
-
-    /// <summary>
-    /// Update the variables gamePad and keyboard.
-    /// Then, create corresponding data in the actionsToComeFromIn.
-    /// </summary>
-    /// <param name="gameTime">Current game time.</param>
-    public void Update(GameTime gameTime)
-    {
-        this.gameTime = gameTime;
-        //re-acquisition of peripherals.
-        readPeripherals();
-        //auto release feature.
-        if (gameTime.TotalRealTime.TotalSeconds > releaseInfo.timeoutForFastRelease)
-        {
-            releaseInfo.fastRelease = false;
-        }
-        //begin : create action events.
-        translateFromIn();
-    }
-
-    void readPeripherals()
-    {
-        // Polls while a pad index is held. A lost pad gives up its index, so it is not polled
-        // again.
-        if (PadIndexFound)
-        {
-            gamePadState = GamePad.GetState(PlayerIndex);
-            if (!gamePadState.IsConnected)
-            {
-                // Stops vibration on the lost index before that index is discarded.
-                GamePad.SetVibration(PlayerIndex, 0, 0);
-                PlayerIndex = (PlayerIndex)4;
-            }
-        }
-
-        keyboardState = Keyboard.GetState();
-    }
-
-    /// <summary>
-    /// Convert Keyboard/gamePad states into Action events.
-    /// </summary>
-    void translateFromIn()
-    {
-        // Goes through the keyboard-mapped actions only. A pad action such as ZOOM_IN, which has
-        // no keyboard key, is reached through the analog trigger checks below instead.
-        foreach (var aTest in mappingActionToKeyboard.Keys)
-        {
-            if (keyboardState.IsKeyDown(mappingActionToKeyboard[aTest]) || System.Linq.Enumerable.Any(mappingGamePadToAction, m => m.Value == aTest && gamePadState.IsButtonDown(m.Key)))
-            {
-                add(aTest);
-            }
-        }
-        // Any stick deflection other than zero counts, with no dead zone applied here.
-        if (gamePadState.ThumbSticks.Right.X != 0 || gamePadState.ThumbSticks.Right.Y != 0)
-        {
-            add(Action.ROTATE_ANALOG_RIGHT_STICK);
-        }
-        if (gamePadState.ThumbSticks.Left.X != 0 || gamePadState.ThumbSticks.Left.Y != 0)
-        {
-            add(Action.ROTATE_ANALOG_LEFT_STICK);
-        }
-        // Triggers are analog. Any pull above zero raises the zoom action, on top of the digital
-        // button path.
-        if (gamePadState.Triggers.Left != 0)
-        {
-            add(Action.ZOOM_OUT);
-        }
-        if (gamePadState.Triggers.Right != 0)
-        {
-            add(Action.ZOOM_IN);
-        }
-    } //end translateFromIn()
-
-    public enum Action
-    {
-        ROTATE_ANALOG_RIGHT_STICK, //Right stick of a dual.
-        ROTATE_ANALOG_LEFT_STICK,//Left stick of a dual.
-        ROTATE_DIGITAL_UP,
-        ROTATE_DIGITAL_DOWN,
-        ROTATE_DIGITAL_LEFT,
-        ROTATE_DIGITAL_RIGHT,
-        QUIT,
-        OK,
-        PAUSE,
-        ACTIVATE_CHOICE,
-        ZOOM_IN, //Getting closer.
-        ZOOM_OUT, //Getting away.
-        GIVE_INFO,//give information about the location which is being stared at.
-        GIVE_INFO_OTHER_SIDE,//give information about the location at "the antipode".
-        SWITCH_BACKGROUND, //background on/off.
-        DEBUG_MENU
-    } //end nested enum Action.
-
-    public bool isAvailable(Action aTest)
-    {
-        return actionsToComeFromIn.Contains(aTest);
-    }
-
-    public bool isAvailableHighestPriority(Action aTest)
-    {
-        // The highest priority action is whichever was added first, so its position in the list is
-        // the order of the mapping dictionary and the analog checks.
-        return actionsToComeFromIn.Count > 0 && aTest == actionsToComeFromIn[0];
-    }
-
-    /// <summary>
-    /// A pad-only action, such as ROTATE_ANALOG_LEFT_STICK or ZOOM_IN, has no keyboard key and is
-    /// kept under Keys.None.
-    /// </summary>
-    public void add(Action action)
-    {
-        bool ok;
-        Keys key;
-
-        if (!mappingActionToKeyboard.TryGetValue(action, out key))
-        {
-            key = Keys.None;
-        }
-
-        ok = false;
-        // released() has side effects: it clears the release request and turns fastRelease on. It
-        // must therefore be called exactly once for each add.
-        if (released(key)/*wait for release of the key is requested at previous execution.*/)
-        {
-            ok = true; //the action is added.
-            // Throttling only applies when sensitivity is below the default of 5. At 5 and above,
-            // repeat keys fire on every frame.
-            if (game.userData.settings.speedRatioInt < 5)
-            {
-                lock (keysAllowedToRepeat)
+                // padState and padPreviousState are borrowed for each pad during the search; once
+                // a pad is found, Update overwrites padState before using it.
+                padPreviousState = padPreviousStatesForFindPad[i];
+                padState = padGetState((PlayerIndex)i, false);
+                padPreviousStatesForFindPad[i] = padState;
+                // Once controllerFound is true it stays true, so the remaining checks in this pass
+                // are skipped.
+                if (controllerFound || padPreviousState.Buttons.Start == ButtonState.Pressed
+                   && padState.Buttons.Start == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound || padPreviousState.Buttons.A == ButtonState.Pressed
+                   && padState.Buttons.A == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound || padPreviousState.Buttons.B == ButtonState.Pressed
+                   && padState.Buttons.B == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound || padPreviousState.Buttons.X == ButtonState.Pressed
+                   && padState.Buttons.X == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound || padPreviousState.Buttons.Y == ButtonState.Pressed
+                   && padState.Buttons.Y == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound || padPreviousState.Buttons.Back == ButtonState.Pressed
+                   && padState.Buttons.Back == ButtonState.Released)
+                    controllerFound = true;
+                if (controllerFound)
                 {
-                    if (keysAllowedToRepeat.Contains(key) && releaseInfo.fastRelease)
-                    {//userSettings : sensitivity : these lines prevent a slow pressure and a quick pressure to have same effect.
-                        // Passes a repeat only when the game tick count modulo 80 is 10 or less.
-                        // That lets 11 of the 80 tick values through, about one in seven.
-                        if (gameTime.TotalGameTime.Ticks % 80 > 10)
-                        {
-                            ok = false; //1/4 countable time.
-                        }
+                    playerIndex = (PlayerIndex)i;
+                    break;
+                }
+            }
+            if (controllerFound)
+            {
+                padIndexFound = true;
+                // For 100 ms input is only tracked, so the release that chose the pad is not also
+                // handled as a menu action.
+                timerAfterFindPadMs = gameTime.TotalGameTime.TotalMilliseconds + 100;  // wait till finger release from controller
+            }
+        }
+        // ------------------------------------------------------------------- //
+
+        /// <summary>
+        /// Handles user input for the game, and translates it into a game action
+        /// defined by the abstract Action enum. Also triggerignsputs
+        /// to screens, and calls back functions in game instance.
+        /// </summary>
+        /// <param name="gameTime">Standard XNA parameter, passed to the screans.</param>
+        public void Update( GameTime gameTime )
+        {
+            // No input is handled until all content is loaded, and no pad is chosen before then.
+            if (game.state.statusContentLoad.availableAll == false)
+            {
+                return;
+            }
+            if (padIndexFound == false)
+            {
+                findPadIndex(gameTime);
+                return;
+            }
+            if ((int)playerIndex == Utils.Undefined.syst)
+            {
+                throw new Exception("player Index == -1");
+            }
+            // Previous state is left as it was, so edges are measured against the last processed
+            // frame.
+            padState = padGetState(playerIndex, true);
+
+            // pause and switch pads
+            if (gameTime.TotalGameTime.TotalMilliseconds < timerAfterFindPadMs)
+            {
+                // Previous state keeps being updated during the wait, so a button held through it
+                // does not fire a release as soon as the wait ends.
+                UpdatePreviousStates();
+                return;
+            }
+            // EXIT, DEBUG2 and PAUSE are checked before the menu/game split and act in every mode.
+            if (isActionFiredOrFiring(Action.EXIT))
+            {
+                game.menu.Exit();
+            }
+            if (isActionFiredOrFiring(Action.DEBUG2))
+            {
+                game.Debug2ButtonFired();
+            }
+            if (isActionFiredOrFiring(Action.PAUSE))
+            {
+                game.callBacks.SwitchPause();
+            }
+
+            if (this.game.menu.GlobalMenuSwitch)
+            {
+                foreach (Action a in MenuActions)
+                {
+                    if (this.isActionFiredOrFiring(a, game.menu.doesCurrentScreenAllowRepeat(), false,1))
+                    {
+                        game.menu.HandleInput(a);
+                    }
+                }
+                // Runs every frame, so the menu also receives NONE when the stick gives no
+                // direction.
+                game.menu.HandleInput(this.joystickAnalogMenuAction(game.menu.doesCurrentScreenAllowRepeat()));
+            }
+            else if (game.callBacks.debugMenuIsActive())
+            {
+                if (this.isActionFiredOrFiring(Action.ACTIVATE))
+                {
+                    game.callBacks.debugMenuActivateChoice(gameTime);
+                }
+                // Checked again because activating a choice may have closed the debug menu.
+                if (game.callBacks.debugMenuIsActive())
+                {
+                    bool repeat = game.callBacks.debugMenuAllowRepeat();
+                    if (this.isActionFiredOrFiring(Action.MENU_DOWN, repeat, false, 1))
+                    {
+                        game.callBacks.debugMenuUpdate(Action.MENU_DOWN);
+                    }
+                    if (this.isActionFiredOrFiring(Action.MENU_UP, repeat, false, 1))
+                    {
+                        game.callBacks.debugMenuUpdate(Action.MENU_UP);
+                    }
+                    if (this.isActionFiredOrFiring(Action.MENU_LEFT, repeat, false, 1))
+                    {
+                        game.callBacks.debugMenuUpdate(Action.MENU_LEFT);
+                    }
+                    if (this.isActionFiredOrFiring(Action.MENU_RIGHT, repeat, false, 1))
+                    {
+                        game.callBacks.debugMenuUpdate(Action.MENU_RIGHT);
+                    }
+                    game.rotation.handleRotationAnalog(padState.ThumbSticks.Left, padState.ThumbSticks.Right);
+                    game.zoom.handleZoomAnalog(padState.Triggers.Right, padState.Triggers.Left);
+                    if (this.isActionFiredOrFiring(Action.SWITCH_DEBUG))
+                    {
+                        game.callBacks.debugMenuSwitchOnOff();
                     }
                 }
             }
-        }
-
-        if (ok)
-        {
-            // Duplicates are refused, so that actionsToComeFromIn and keysToComeFromIn keep
-            // matching indices, which remove() relies on.
-            if (!actionsToComeFromIn.Contains(action))
-            {
-                actionsToComeFromIn.Add(action);
-                keysToComeFromIn.Add(key);
-            }
             else
             {
-                Console.Error.WriteLine("==warning== added 2 times :" + action);
+                // ACTIVATE is read before the transition check, so it is still handled while the
+                // planet view moves.
+                if (this.isActionFiredOrFiring(Action.ACTIVATE))
+                {
+                    game.ActivateChoice(gameTime);
+                }
+                if (game.planets.transitionRatio != 1.0f)
+                {
+                    // The previous state is still updated, so a release during the transition is
+                    // not handled once it ends.
+                    UpdatePreviousStates();
+                    return;// Input not allowed while transition
+                }
+
+                switch (this.game.getCurrentState())
+                {
+                    case geo.GeoGame.State.StateType.CHOOSING:
+                        if (game.isInputAllowed(gameTime) == false)
+                        {
+                            break;
+                        }
+                        if (this.isActionFiredOrFiring(Action.SWITCH_DEBUG))
+                        {
+                            game.callBacks.debugMenuSwitchOnOff();
+                        }
+                        if (this.isActionFiredOrFiring(Action.ROTATE_DIGITAL_UP))
+                        {
+                            game.rotation.handleRotationDigital(Action.ROTATE_DIGITAL_UP);
+                        }
+                        if (this.isActionFiredOrFiring(Action.ROTATE_DIGITAL_DOWN))
+                        {
+                            game.rotation.handleRotationDigital(Action.ROTATE_DIGITAL_DOWN);
+                        }
+                        if (this.isActionFiredOrFiring(Action.ROTATE_DIGITAL_RIGHT))
+                        {
+                            game.rotation.handleRotationDigital(Action.ROTATE_DIGITAL_RIGHT);
+                        }
+                        if (this.isActionFiredOrFiring(Action.ROTATE_DIGITAL_LEFT))
+                        {
+                            game.rotation.handleRotationDigital(Action.ROTATE_DIGITAL_LEFT);
+                        }
+                        game.rotation.handleRotationAnalog(padState.ThumbSticks.Left, padState.ThumbSticks.Right);
+                        game.zoom.handleZoomAnalog(padState.Triggers.Right, padState.Triggers.Left);
+                        break;
+                    case geo.GeoGame.State.StateType.END_SESSION:
+                        if (this.isActionFiredOrFiring(Action.MENU_BACK) == false)
+                        {
+                            break;
+                        }
+                        game.ActivateChoice(gameTime);
+                        break;
+                    case geo.GeoGame.State.StateType.START_LEVEL:
+                        if (this.isActionFiredOrFiring(Action.MENU_BACK) == false)
+                        {
+                            break;
+                        }
+                        game.callBacks.CancelSession(gameTime);
+                        break;
+                    case geo.GeoGame.State.StateType.NEW_HIGH_SCORE:
+                        if (game.menu.keyboardScreen.ScreenState != geo.UI.ScreenManager.ScreenState.Active)
+                        {
+                            break;
+                        }
+                        foreach (Action a in VirtualKeyboardActions)
+                        {
+                            // A ratio of 3 makes held keys repeat three times slower on the
+                            // virtual keyboard than in menus.
+                            if (this.isActionFiredOrFiring(a, true, false, 3))
+                            {
+                                game.menu.keyboardScreen.HandleInput(a);
+                            }
+                        }
+                        game.menu.keyboardScreen.HandleInput(this.joystickAnalogMenuAction(true));
+                        break;
+                    default:
+                        break;
+                }
             }
+            // Must run last each frame so the next frame's release edges compare against this
+            // frame.
+            UpdatePreviousStates();
         }
-    } //end add(Action).
 
-
-    /// <summary>
-    /// Activate fast release.
-    /// </summary>
-    /// <param name="keys">Keys that has to be released so that re-press is allowed.</param>
-    void release(Keys keys)
-    {
-        // Passing Keys.None resets all release state.
-        if (keysEqual(Keys.None, keys))
+        void UpdatePreviousStates()
         {
-            releaseInfo.release = false;
-            releaseInfo.fastRelease = false;
-            releaseInfo.timeoutForFastRelease = 0;
+            padPreviousState = padState;
         }
-        else
-        {
-            // Removes the key's pending action now and opens a one-second window for fast repeat.
-            remove(keys);
-            releaseInfo.release = true;
-            releaseInfo.timeoutForFastRelease = gameTime.TotalRealTime.TotalSeconds + 1d;
-        }
-    }//end release().
 
-
-    /// <summary>
-    /// Is there any reason not to transfer data from gamePad/keyboard to actionsToComeFromIn ?
-    /// </summary>
-    /// <param name="keys">The key to check is allowed to repeat (i.e moves continuesly rather than step-by-step).</param>
-    /// <returns>true iff data from gamePad can be transfered in actionsToComeFromIn.</returns>
-    private bool released(Keys keys)
-    {
-        bool ret;
-        if (releaseInfo.release)
+        /*
+         * Returns the menu action generated by an analog joystick (thumbstick) rough position.
+         * This action generation feature enables menu navigation by an analog joystick.
+         */
+        Action joystickAnalogMenuAction(bool allowRepeat)
         {
-            if (releaseInfo.fastRelease)
-            {//the user made the effort to quickly press a button and release.
-                //so he wants fast steps.
-                ret = keysEqual(Keys.None, keys) || keysToComeFromIn.Contains(keys);
-            }
-            else
+            Vector2 leftLast = padPreviousState.ThumbSticks.Left;
+            Vector2 left = padState.ThumbSticks.Left;
+
+            Action action = Action.NONE;
+            // Without repeat, a direction fires once when the stick returns from a direction to
+            // none, like a button release. With repeat, it fires on each interval frame while
+            // held.
+            if (!allowRepeat)
             {
-                ret = false;
+                action = joystickAnalogMenuIsPressed(leftLast);
+                if (action != Action.NONE && joystickAnalogMenuIsPressed(left) == Action.NONE)
+                {
+                    return action;
+                }
             }
-
-            // The release request is used up whatever the result, so only one press is ever held
-            // back.
-            release(Keys.None);
-            releaseInfo.fastRelease = true;
+            else if (game.CurrentFrame % frameIntervaleForRepeat == 0)
+            {
+                return joystickAnalogMenuIsPressed(left);
+            }
+            return Action.NONE;
         }
-        else
+        private Action joystickAnalogMenuIsPressed(Vector2 stick)
         {
-            ret = true;
+            Action action = Action.NONE;
+            // Returned early because normalizing a zero vector gives no direction.
+            if (stick == Vector2.Zero)
+            {
+                return action;
+            }
+            float x = stick.X;
+            float y = stick.Y;
+            float length = stick.Length();
+            stick = Vector2.Normalize(stick);
+            x = stick.X;
+            y = stick.Y;
+            // Tilts of 0.33 or less are ignored. Each direction covers 30 degrees either side of
+            // its axis, so diagonals between the sectors give NONE.
+            if (length > 0.33f)
+            {
+                // Acos returns 0 to 180 degrees, so the X-axis angle says nothing about whether
+                // the stick points up or down; the Y check below uses Asin for that.
+                float angle = MathHelper.ToDegrees((float)Math.Acos(x));
+                if (Math.Abs(angle - 0) < 30)
+                {
+                    action = Action.MENU_RIGHT;
+                }
+                else if (Math.Abs(Math.Abs(angle) - 180) < 30)
+                {
+                    action = Action.MENU_LEFT;
+                }
+                else
+                {
+                    angle = MathHelper.ToDegrees((float)Math.Asin(y));
+                    if (Math.Abs(angle - 90) < 30)
+                    {
+                        action = Action.MENU_UP;
+                    }
+                    else if (Math.Abs(Math.Abs(angle - (-90))) < 30)
+                    {
+                        action = Action.MENU_DOWN;
+                    }
+                }
+            }
+            return action;
         }
-        return ret;
-    }//end released()
-
-    /// <summary>
-    /// To allow continuous step-by-step rotation.
-    /// </summary>
-    void initialization()
-    {
-        actionsToComeFromIn = new List<Action>();
-        keysToComeFromIn = new List<Keys>();
-        keysAllowedToRepeat = new List<Keys>();
-        releaseInfo = new MyReleaseInfo();
-    }
-
-    /// <summary>
-    /// Allow the deletion of 1 key from the structures actionsToComeFromIn and keysToComeFromIn.
-    /// </summary>
-    /// <param name="keys">The key to be removed.</param>
-    public void remove(Keys keys)
-    {
-        int indexKey;
-        indexKey = -1;
-        // The key must be in the keyboard map. After that, IndexOf returns -1 when the key is not
-        // pending, and RemoveAt(-1) throws.
-        if (!mappingKeyboardToAction.ContainsKey(keys))
-        {
-            Console.WriteLine("==warning== in Input.remove() mapping does not contain key :" + keys);
-        }
-        else
-        {
-            indexKey = keysToComeFromIn.IndexOf(keys);
-            actionsToComeFromIn.RemoveAt(indexKey);
-            keysToComeFromIn.RemoveAt(indexKey);
-        }
-    } //end remove().
-
-    public static int keysToInt(Keys keys)
-    {
-        return (int)keys;
-    } //end keysToInt();
-
-    public static bool keysEqual(Keys keys1, Keys keys2)
-    {
-        return (int)keys1 == (int)keys2;
     }
 }
