@@ -227,16 +227,16 @@ namespace geo.UI
             // first.
             if (overlay.rect == Rectangle.Empty) InitializeOverlay();
 
-            Rectangle t = overlay.rect;
+            Rectangle titleRect = overlay.rect;
             // The game name itself is not localized, so it is measured and drawn with the
             // non-localized font.
             Utils.StringDrawer sDrawer = title == GeoGame.GameName ? ScreenManager.StringNotLocalized : ScreenManager.StringD;
             Vector2 tSize = sDrawer.MeasureString(title);
 
-            t.Height = (int)(1 * tSize.Y) + (int)(2 * PadBig.Y);            
+            titleRect.Height = (int)(1 * tSize.Y) + (int)(2 * PadBig.Y);            
             // Raises the bar by its own height plus a gap of 3.5 outline radii, leaving room for
             // both rounded borders.
-            t.Y -= (t.Height + (int)(3.5f * ScreenManager.roundLineRadius));
+            titleRect.Y -= (titleRect.Height + (int)(3.5f * ScreenManager.roundLineRadius));
 
             // The Score screen keeps the overlay in place. ChooseSkin moves down by a full
             // TitleHeight; the other screens move by half the bar height.
@@ -244,32 +244,32 @@ namespace geo.UI
             {
                if (ID == ScreenManager.GameScreenID.ChooseSkin)
                {
-                   t.Y += TitleHeight;
+                   titleRect.Y += TitleHeight;
                    overlay.IncrementY( TitleHeight );
                }
                else
                {
-                   int ht = t.Height / 2;
-                   t.Y += ht;
+                   int ht = titleRect.Height / 2;
+                   titleRect.Y += ht;
                    overlay.IncrementY(ht);
                }
             }
 
-            overlayTitle.Initialize(t, this);
+            overlayTitle.Initialize(titleRect, this);
 
-            titlePos.X = t.X + (int)(t.Width * 0.5f) - (int)(tSize.X / 2);
-            titlePos.Y = t.Y + (int)(t.Height * 0.5f) - (int)(tSize.Y / 2) + ScreenManager.StringNotLocalized.LineSpacing * 0.5f;
+            titlePos.X = titleRect.X + (int)(titleRect.Width * 0.5f) - (int)(tSize.X / 2);
+            titlePos.Y = titleRect.Y + (int)(titleRect.Height * 0.5f) - (int)(tSize.Y / 2) + ScreenManager.StringNotLocalized.LineSpacing * 0.5f;
 
             // On the main menu, an icon inset by PadSmall sits at the left of the bar, and the
             // title is centred in the space that remains.
             if (ID == ScreenManager.GameScreenID.MainMenu)
             {
-                titleIconRect = t;
+                titleIconRect = titleRect;
                 titleIconRect.Height -= 2 * (int)PadSmall.X;
                 titleIconRect.Width = Textures.WidthFromHeightAndRatio(ScreenManager.textures.gameIconSmall, titleIconRect.Height);
                 titleIconRect.X += (int)(PadSmall.X * 1.0f);
                 titleIconRect.Y += (int)(PadSmall.Y * 0.8f);
-                titlePos.X = t.X + titleIconRect.Width + (t.Width - (int)PadSmall.X - titleIconRect.Width) / 2 - (int)tSize.X / 2;
+                titlePos.X = titleRect.X + titleIconRect.Width + (titleRect.Width - (int)PadSmall.X - titleIconRect.Width) / 2 - (int)tSize.X / 2;
             }
         }
         /// <summary>

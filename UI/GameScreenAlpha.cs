@@ -46,7 +46,7 @@ namespace geo.UI
                         return 0;
                     else
                     {
-                        if (isOverlay) return (byte)((float)overlayAlphaRatio*255f);
+                        if (isOverlay) return (byte)(overlayAlphaRatio*255f);
                         return 255;
                     }
                 }

@@ -35,10 +35,10 @@ namespace geo.UI
 
             DrawOverlay(gameTime, overlayTitle, colorOverlay(), false);
 
-            Utils.StringDrawer t = title == GeoGame.GameName ? ScreenManager.StringNotLocalized : ScreenManager.StringD;
+            Utils.StringDrawer sDrawer = title == GeoGame.GameName ? ScreenManager.StringNotLocalized : ScreenManager.StringD;
             
-            t.Draw(title, titlePos, colorText(), 0,
-                t.FontDecalageForHalfHeight(title),
+            sDrawer.Draw(title, titlePos, colorText(), 0,
+                sDrawer.FontDecalageForHalfHeight(title),
                 1.0f, SpriteEffects.None, 0.0f);
             
             if (ID == ScreenManager.GameScreenID.MainMenu)
@@ -138,7 +138,7 @@ namespace geo.UI
             }
             else
             {
-                r.X = overlay.rect.X + (int)(overlay.rect.Width / 2) - (int)(r.Width / 2);
+                r.X = overlay.rect.X + overlay.rect.Width / 2 - r.Width / 2;
                 r.Y = overlay.rect.Y + overlay.rect.Height - (int)PadBig.Y - r.Height;
                 overlayOKBack.overlay.Show = false;
             }

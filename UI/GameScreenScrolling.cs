@@ -24,13 +24,13 @@ namespace geo.UI
         {
             scrollingOffsetY = (int)((float)ScreenManager.GraphicsDevice.Viewport.Height * 0.04f);
 
-            int dimB = (int)( ((float)PadBig.X) * ratioArrowSizeToFontPad );
-            scrollingUpRect.Width = dimB;
+            int arrowSize = (int)( PadBig.X * ratioArrowSizeToFontPad );
+            scrollingUpRect.Width = arrowSize;
             scrollingUpRect.Height = scrollingUpRect.Width;
-            scrollingUpRect.X = overlay.rect.X + overlay.rect.Width - dimB - (int)((float)PadBig.X * (1.0f - ratioArrowSizeToFontPad) * 0.5f);
+            scrollingUpRect.X = overlay.rect.X + overlay.rect.Width - arrowSize - (int)(PadBig.X * (1.0f - ratioArrowSizeToFontPad) * 0.5f);
             scrollingUpRect.Y = overlay.rect.Y + scrollingOffsetY;
             scrollingDownRect = scrollingUpRect;
-            scrollingDownRect.Y = overlay.rect.Y + overlay.rect.Height - dimB - scrollingOffsetY;
+            scrollingDownRect.Y = overlay.rect.Y + overlay.rect.Height - arrowSize - scrollingOffsetY;
         }
     }
 }

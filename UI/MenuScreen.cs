@@ -139,7 +139,7 @@ namespace geo.UI
                 foreach (string s in footerLines)
                 {
                     pos.Y += ScreenManager.StringD.LineSpacing;
-                    pos.X = (int)overlay.rect.X + overlay.rect.Width / 2 - ScreenManager.StringD.MeasureString(s).X / 2;
+                    pos.X = overlay.rect.X + overlay.rect.Width / 2 - ScreenManager.StringD.MeasureString(s).X / 2;
                     ScreenManager.StringD.Draw(s, pos, colorText());
                 }
             }
@@ -223,7 +223,7 @@ namespace geo.UI
                     break;
                 case OverlayTypeY.Top: overlayPosY = (int)(vh * 0.1f);
                     break;
-                case OverlayTypeY.Center: overlayPosY = (int)( ((float)vh) * 0.5f) - (int)(((float)textDim.Y )/ 2) - (int)PadBig.Y;
+                case OverlayTypeY.Center: overlayPosY = (int)( ((float)vh) * 0.5f) - (int)(textDim.Y / 2) - (int)PadBig.Y;
                     break;
                 case OverlayTypeY.Down: overlayPosY = (int)(((float)vh) * 0.85f);
                     break;
@@ -237,7 +237,7 @@ namespace geo.UI
                 overlayPosX -= ScreenManager.OffsetDontOverlapOKBack(overlayPosX + overlayWidth);
             }
 
-            overlay.Initialize(new Rectangle((int)(overlayPosX), overlayPosY, overlayWidth, overlayHeight), this);
+            overlay.Initialize(new Rectangle(overlayPosX, overlayPosY, overlayWidth, overlayHeight), this);
         }
         
         public override void resolveStrings( Localization locales )

@@ -94,10 +94,8 @@ namespace geo.UI
             Vector2 posMessage        = new Vector2(overlay.rect.X + (int)(overlay.rect.Width*0.5f) - (int)(stringSize.X * 0.5f),
                                                     overlay.rect.Y + PadBig.Y);
 
-            Color colorOver = colorText();
-
             ScreenManager.spBegin();
-            ScreenManager.StringD.Draw(message, posMessage, colorOver);
+            ScreenManager.StringD.Draw(message, posMessage, colorText());
             ScreenManager.spEnd();
             
         }

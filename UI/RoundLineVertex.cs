@@ -25,7 +25,7 @@ namespace geo.UI
         /// The last element starts at offset 28 and ends at 32, so field order, offsets and this
         /// size must change together.
         /// </summary>
-        public static int SizeInBytes = 8 + 12 + 12;
+        public static int SizeInBytes = 12 + 8 + 8 + 4;
         public static VertexElement[] VertexElements = new VertexElement[]
         {
             new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default,VertexElementUsage.Position, 0),

@@ -996,7 +996,7 @@ namespace geo.UI
                 }
                 else if (gameScreen.ID == GameScreenID.Saving && gameScreen.ScreenState != ScreenState.Hidden)
                 {
-                    saving = !false;
+                    saving = true;
                 }
                 else
                 {

@@ -88,7 +88,7 @@ namespace geo.UI
                 this.type = Type.TextureAsParam;
                 this.texValue = texValue;
 
-                valueSrcRectInitial = new Rectangle(0, 0, (int)texValue.Width, (int)texValue.Height);
+                valueSrcRectInitial = new Rectangle(0, 0, texValue.Width, texValue.Height);
                 valueSrcRect = valueSrcRectInitial;
             }
             isInitialized = true;
