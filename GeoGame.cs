@@ -1791,7 +1791,7 @@ menu.keyboardScreen.Value);
                 return timeOnChoose != 0;
             }
 
-            public static float coeffHeightLine = 0.033333335f;
+            public static float coeffHeightLine = 1 / (3f * 10);
 
             public Session(GeoGame.UserData userData)
             {

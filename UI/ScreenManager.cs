@@ -642,7 +642,7 @@ namespace geo.UI
         #endregion
         #region colors
         // this is public because the timer screen also uses colors to differenciate records/fails
-        public static Color lineColorDefault = new Color(0, 0.47058824f, 1);
+        public static Color lineColorDefault = new Color(0, 120f / 255f, 1);
         private static Color colorMin = Color.Green;
         private static Color colorMax = Color.Red;
         public static Color colorForSpeed(float speedMilliSec)
